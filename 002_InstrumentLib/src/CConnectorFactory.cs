@@ -1,0 +1,29 @@
+namespace InstrumentLib
+{
+    public class CConnectorFactory
+    {
+        /// <summary>
+        /// Only ETHERNET yields a connector; every other type returns null. An empty name gives a
+        /// direct connector, any other name a proxied one. A null name throws.
+        /// </summary>
+        public static CTelnetConnector CreateTelnetConnector(ConnectorType nType, string strName)
+        {
+            CTelnetConnector connector = null;
+            switch (nType)
+            {
+                case ConnectorType.ETHERNET:
+                    if (strName.Length == 0)
+                    {
+                        connector = new CTelnetConnector();
+                        return connector;
+                    }
+                    connector = new CProxyUGATelnetConnector();
+                    break;
+
+                default:
+                    return connector;
+            }
+            return connector;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+namespace InstrumentLib
+{
+	/// <summary>
+	/// Link with no transport: connecting only builds the instrument object and marks the connector
+	/// connected.
+	/// </summary>
+	internal sealed class CDummyConnector : CConnector
+	{
+		public override bool CheckDeviceAvailability()
+		{
+			return true;
+		}
+
+		public CDummyConnector()
+		{
+			base.strStatus = "Unknown";
+		}
+
+		public override ConnectorType GetConnectorType()
+		{
+			return ConnectorType.DUMMY;
+		}
+
+		public override bool Connect()
+		{
+			// The instrument is built once from eInstrumentType and kept for later connects.
+			if (base.instrument == null)
+			{
+				base.instrument = CInstrumentFactory.CreateInstrument(this.eInstrumentType);
+			}
+			// An instrument type with no factory case yields null, and connecting fails without
+			// touching the status.
+			if (base.instrument == null)
+			{
+				return false;
+			}
+			base.strStatus = "Connected";
+			base.bConnected = true;
+			base.instrument.InitConnection();
+			return true;
+		}
+
+		public override bool Disconnect()
+		{
+			base.strStatus = "Disconnected";
+			base.bConnected = false;
+			return true;
+		}
+	}
+}
