@@ -1,6 +1,5 @@
 using System;
 using UGAUtilLib;
-using UGAWinApi;
 
 namespace InstrumentLib
 {

@@ -1047,7 +1047,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    _MultipleInletState = (ComponentState)(ComponentState.INLET1 + (inlet - 1));
+                    _MultipleInletState = (ComponentState)(ComponentState.MULTIPLE_INLET1 + (inlet - 1));
                 }
             }
             catch (Exception)
@@ -1078,7 +1078,7 @@ namespace InstrumentLib
             }
             else
             {
-                _MultipleInletState = (ComponentState)(ComponentState.INLET1 + (inlet - 1));
+                _MultipleInletState = (ComponentState)(ComponentState.MULTIPLE_INLET1 + (inlet - 1));
             }
             return (HelperSetState(command));
         }

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 // ====================================================
 using UGAUtilLib;
-using UGAConnectLib;
 // ====================================================
 namespace InstrumentLib 
 {

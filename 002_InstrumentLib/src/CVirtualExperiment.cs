@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 using WinApiLib;
-using UGASocketLib;
 using UGAUtilLib;
 using UtilLib;
 
