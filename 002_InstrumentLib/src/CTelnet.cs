@@ -73,6 +73,11 @@ namespace UGAUtilLib
 				{
 					lock (m_inBuffer)
 					{
+						// A session closed by Disconnect no longer feeds the buffer.
+						if (stream != m_stream)
+						{
+							return;
+						}
 						for (int i = 0; i < n; i++)
 						{
 							m_inBuffer.Add(data[i]);
@@ -87,8 +92,11 @@ namespace UGAUtilLib
 			}
 			lock (m_inBuffer)
 			{
-				m_lineDownEvent.Set();
-				Monitor.PulseAll(m_inBuffer);
+				if (stream == m_stream)
+				{
+					m_lineDownEvent.Set();
+					Monitor.PulseAll(m_inBuffer);
+				}
 			}
 		}
 

@@ -624,7 +624,7 @@ namespace InstrumentLib
                 bParsed = false;
             }
 
-            ChamberPressure = fValue * 1e-6;
+            ChamberPressure = fValue;
             return bParsed;
         }
 
@@ -653,7 +653,7 @@ namespace InstrumentLib
             {
                 if (bCheckSum)
                 {
-                    bParsed = ValidateCheckSumDouble("ZQHD", strRes, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQHZ", strRes, out fValue);
                 }
                 else
                 {

@@ -770,7 +770,7 @@ namespace InstrumentLib
                 fValue = 0.0;
                 b = false;
             }
-            ChamberPressure = fValue*1e-6;
+            ChamberPressure = fValue;
             
             return b;
         }
@@ -801,7 +801,7 @@ namespace InstrumentLib
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQHD", str, out fValue);
+                    b = this.ValidateCheckSumDouble("ZQHZ", str, out fValue);
                 }
                 else
                 {

@@ -12,6 +12,16 @@ class Program
 	{
 		CInstrumentPool pool = CInstrumentPool.Instance;
 		pool.bEnableDummy = args.Length == 0;
+		if (args.Length == 3)
+		{
+			CLoginInfo login = new CLoginInfo();
+			login.ipaddress = System.Net.IPAddress.Parse(args[0]);
+			login.UserName = args[1];
+			login.Password = args[2];
+			login.bEnabled = true;
+			pool.addressList.Add(login);
+			pool.bEnabledTCP = true;
+		}
 		pool.Init();
 		pool.Detect();
 		foreach (CConnector conn in pool)
