@@ -3,7 +3,7 @@ namespace InstrumentLib
     public class CConnectorFactory
     {
         /// <summary>
-        /// Only ETHERNET yields a connector; every other type returns null. An empty name gives a
+        /// Only ETHERNET and Telnet_MNS yield a connector; every other type returns null. An empty name gives a
         /// direct connector, any other name a proxied one. A null name throws.
         /// </summary>
         public static CTelnetConnector CreateTelnetConnector(ConnectorType nType, string strName)
@@ -12,6 +12,7 @@ namespace InstrumentLib
             switch (nType)
             {
                 case ConnectorType.ETHERNET:
+                case ConnectorType.Telnet_MNS:
                     if (strName.Length == 0)
                     {
                         connector = new CTelnetConnector();

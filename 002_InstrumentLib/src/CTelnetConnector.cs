@@ -172,6 +172,18 @@ namespace InstrumentLib
 			return result;
 		}
 
+		/// <summary>
+		/// Opens the telnet session as Connect does, but leaves the login to the caller.
+		/// </summary>
+		public bool ConnectWithoutLogin()
+		{
+			this.m_telnet.PortNumber = this.PortNumber;
+			bool result = this.m_telnet.Connect();
+			base.bConnected = result;
+			base.strStatus = result ? "Connected" : this.m_telnet.StrStatus;
+			return result;
+		}
+
 		public override bool Disconnect()
 		{
 			if (base.bConnected)

@@ -64,7 +64,8 @@ namespace InstrumentLib
         DUMMY = 1,
         RS232 = 2,
         ETHERNET = 3,
-        USB = 4
+        USB = 4,
+        Telnet_MNS = 5
     }
 
     public enum ControlType

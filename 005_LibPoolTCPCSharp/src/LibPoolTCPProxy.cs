@@ -48,8 +48,8 @@ namespace LibPoolTCPCSharp
 
 						nHandle = newTws.handle;
 						
-						newTws.connector.Passwd = strUser;
-						newTws.connector.Username = strPass;								
+						newTws.connector.Passwd = strPass;
+						newTws.connector.Username = strUser;								
 	
 						found = true;
 						// Inserting at the gap index, rather than appending, preserves the sorted
@@ -69,8 +69,8 @@ namespace LibPoolTCPCSharp
 					newTws.connector = CConnectorFactory.CreateTelnetConnector(ConnectorType.Telnet_MNS, strProxyID);
 					newTws.connector.deviceName = strDeviceName;
 					newTws.connector.PortNumber = nPort;
-					newTws.connector.Passwd = strUser;
-					newTws.connector.Username = strPass;
+					newTws.connector.Passwd = strPass;
+					newTws.connector.Username = strUser;
 
 					// this should just place it in the very end
 					m_list.Insert(num, newTws);

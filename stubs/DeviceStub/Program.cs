@@ -286,7 +286,9 @@ static class DeviceStub
 					}
 					Send(s, "\r\nConnection denied.\n\rName:");
 				}
-				Send(s, "\r\nSRS " + model + " ready\n\r");
+				// The login ends on "SRS" with nothing after it, so the first answer read is the
+				// first command's.
+				Send(s, "\r\nWelcome to SRS");
 				string line;
 				while ((line = ReadLine(s)) != null)
 				{
