@@ -34,7 +34,7 @@ public class EthernetTests
 	[InlineData("UGA_HT", typeof(CUGAHTInstrument))]
 	public void PoolDetectsAndDrivesEachModel(string model, Type driver)
 	{
-		using (new DeviceStubProcess("--model " + model + " --user admin --password secret"))
+		using (new StubProcess("DeviceStub.exe", "--model " + model + " --user admin --password secret"))
 		{
 			CConnector conn = Detect("secret");
 			Assert.IsType(driver, conn.instrument);
@@ -66,7 +66,7 @@ public class EthernetTests
 	[Fact]
 	public void WrongPasswordIsDenied()
 	{
-		using (new DeviceStubProcess("--user admin --password secret"))
+		using (new StubProcess("DeviceStub.exe", "--user admin --password secret"))
 		{
 			CConnector conn = Detect("wrong");
 			Assert.Null(conn.instrument);
@@ -78,7 +78,7 @@ public class EthernetTests
 	[Fact]
 	public void UnitUsedByAnotherHostIsOccupied()
 	{
-		using (new DeviceStubProcess("--user admin --password secret --host 10.1.2.3"))
+		using (new StubProcess("DeviceStub.exe", "--user admin --password secret --host 10.1.2.3"))
 		{
 			CConnector conn = Detect("secret");
 			Assert.Null(conn.instrument);

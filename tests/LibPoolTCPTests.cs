@@ -6,7 +6,7 @@ public class LibPoolTCPTests
 	[Fact]
 	public void RegisteredHandleRunsASession()
 	{
-		using (new DeviceStubProcess("--model UGA_HT --user admin --password secret"))
+		using (new StubProcess("DeviceStub.exe", "--model UGA_HT --user admin --password secret"))
 		{
 			int handle = LibPoolTCPProxy.Register("127.0.0.1", 818, "admin", "secret", "");
 			try
@@ -41,7 +41,7 @@ public class LibPoolTCPTests
 	[Fact]
 	public void WrongPasswordIsDenied()
 	{
-		using (new DeviceStubProcess("--user admin --password secret"))
+		using (new StubProcess("DeviceStub.exe", "--user admin --password secret"))
 		{
 			int handle = LibPoolTCPProxy.Register("127.0.0.1", 818, "admin", "wrong", "");
 			Assert.False(LibPoolTCPProxy.Connect(handle));

@@ -4,15 +4,15 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// Runs the devices' stand-in from the test output folder until disposed.
+/// Runs a stand-in from the test output folder until disposed; it says "ready" once it serves.
 /// </summary>
-public sealed class DeviceStubProcess : IDisposable
+public sealed class StubProcess : IDisposable
 {
 	private Process m_process;
 
-	public DeviceStubProcess(string args)
+	public StubProcess(string name, string args)
 	{
-		string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStub.exe");
+		string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 		ProcessStartInfo info = new ProcessStartInfo("mono", exe + " " + args);
 		info.UseShellExecute = false;
 		info.RedirectStandardOutput = true;
