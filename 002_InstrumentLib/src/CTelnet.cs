@@ -57,46 +57,51 @@ namespace UGAUtilLib
 			m_lineDownEvent.Reset();
 			Thread reader = new Thread(ReadLoop);
 			reader.IsBackground = true;
-			reader.Start(m_stream);
+			reader.Start(m_client);
 			bFirstTime = true;
 			StrStatus = "Connected";
 			return true;
 		}
 
-		private void ReadLoop(object stream)
+		private void ReadLoop(object state)
 		{
+			TcpClient client = (TcpClient)state;
+			NetworkStream stream = client.GetStream();
 			byte[] data = new byte[4096];
-			try
+			bool bLineDown = false;
+			while (!bLineDown)
 			{
-				int n;
-				while ((n = ((NetworkStream)stream).Read(data, 0, data.Length)) > 0)
+				int n = 0;
+				try
 				{
-					lock (m_inBuffer)
-					{
-						// A session closed by Disconnect no longer feeds the buffer.
-						if (stream != m_stream)
-						{
-							return;
-						}
-						for (int i = 0; i < n; i++)
-						{
-							m_inBuffer.Add(data[i]);
-						}
-						Monitor.PulseAll(m_inBuffer);
-					}
-					bActivity = true;
+					n = stream.Read(data, 0, data.Length);
+					// Readable with nothing left to read: the unit closed the line right after
+					// this data, and the waiters learn both at once.
+					bLineDown = n == 0 || (client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0);
 				}
-			}
-			catch (Exception)
-			{
-			}
-			lock (m_inBuffer)
-			{
-				if (stream == m_stream)
+				catch (Exception)
 				{
-					m_lineDownEvent.Set();
+					bLineDown = true;
+				}
+				lock (m_inBuffer)
+				{
+					// A session closed by Disconnect no longer feeds the buffer.
+					if (stream != m_stream)
+					{
+						return;
+					}
+					for (int i = 0; i < n; i++)
+					{
+						m_inBuffer.Add(data[i]);
+					}
+					if (bLineDown)
+					{
+						client.Close();
+						m_lineDownEvent.Set();
+					}
 					Monitor.PulseAll(m_inBuffer);
 				}
+				bActivity = true;
 			}
 		}
 
@@ -108,6 +113,7 @@ namespace UGAUtilLib
 			}
 			lock (m_inBuffer)
 			{
+				m_stream = null;
 				m_lineDownEvent.Set();
 				Monitor.PulseAll(m_inBuffer);
 			}

@@ -37,6 +37,11 @@ namespace FensaVan
 
 		public const int SICP_PORT = 818;
 
+		/// <summary>
+		/// Where the SICP requests go: the broadcast address unless the start names another.
+		/// </summary>
+		public static IPAddress SicpAddress = IPAddress.Broadcast;
+
 		// SICP sequence ID
 		public const ushort SICP_SEQ_CALL  = 1;				// request network equiment to send its info
 		public const ushort SICP_SEQ_REPLY = 2;				// reply an SICP_SEQ_CALL request from other host
@@ -248,7 +253,7 @@ namespace FensaVan
 		{
 			try {
 				IPEndPoint endpoint = new IPEndPoint(
-					IPAddress.Broadcast, SICP_PORT);
+					SicpAddress, SICP_PORT);
 
 				byte[] data = new byte[10] { 
 											   (byte)0x53, // 'S'
@@ -294,7 +299,7 @@ namespace FensaVan
 		{
 			try {
 				IPEndPoint endpoint = new IPEndPoint(
-					IPAddress.Broadcast, SICP_PORT);
+					SicpAddress, SICP_PORT);
 
                 if (bResetPassword)
                 {
@@ -329,7 +334,7 @@ namespace FensaVan
 		{
 			try {
 				IPEndPoint endpoint = new IPEndPoint(
-					IPAddress.Broadcast, SICP_PORT);
+					SicpAddress, SICP_PORT);
 				
 				SicpParameters prm = card.getDataStruct();
 				card.setSQN(SICP_SEQ_SET);
@@ -353,7 +358,7 @@ namespace FensaVan
 		{
 			try {
 				IPEndPoint endpoint = new IPEndPoint(
-					IPAddress.Broadcast, SICP_PORT);
+					SicpAddress, SICP_PORT);
 
                 card.setSQN(SICP_SEQ_DHCP);
                 byte[] buffer = ReadBytesFromStruct(card.getDataStruct());

@@ -2,13 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
-using ConsoleLib;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-
-using RGANET;
 
 namespace FensaVan
 {

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace InheritedListView
+{
+	/// <summary>
+	/// The device list of the search window.
+	/// </summary>
+	public class MyListView : ListView
+	{
+	}
+}
