@@ -107,14 +107,29 @@ public class FensaVanTests
 		}
 	}
 
+	[Fact]
+	public void SetupDialogShowsTheCardInItsIPFields()
+	{
+		CRemoteNIC card = new CRemoteNIC(new SicpParameters());
+		card.setStringIP("10.1.2.3");
+		card.setStringSubnetMask("255.255.0.0");
+		using (SetupInfo dialog = new SetupInfo())
+		{
+			dialog.card = card;
+			dialog.Show();
+			Assert.Equal("10.1.2.3", Control(dialog, "ipText").Text);
+			Assert.Equal("255.255.0.0", Control(dialog, "maskText").Text);
+		}
+	}
+
 	static bool[] Buttons(SearchForm form)
 	{
 		return new bool[] { Control(form, "editButton").Enabled, Control(form, "Modifybutton").Enabled, Control(form, "testButton").Enabled };
 	}
 
-	static Control Control(SearchForm form, string name)
+	static Control Control(Form form, string name)
 	{
-		return (Control)typeof(SearchForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		return (Control)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 	}
 
 	[Fact]

@@ -75,9 +75,7 @@ namespace UGAUtilLib
 				try
 				{
 					n = stream.Read(data, 0, data.Length);
-					// Readable with nothing left to read: the unit closed the line right after
-					// this data, and the waiters learn both at once.
-					bLineDown = n == 0 || (client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0);
+					bLineDown = n == 0;
 				}
 				catch (Exception)
 				{
@@ -94,6 +92,7 @@ namespace UGAUtilLib
 					{
 						m_inBuffer.Add(data[i]);
 					}
+					// The unit closed the line: our end of the socket is closed too.
 					if (bLineDown)
 					{
 						client.Close();
@@ -101,7 +100,7 @@ namespace UGAUtilLib
 					}
 					Monitor.PulseAll(m_inBuffer);
 				}
-				bActivity = true;
+				bActivity = n > 0;
 			}
 		}
 

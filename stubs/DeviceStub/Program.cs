@@ -2,6 +2,7 @@
 // firmware: it listens on 127.0.0.1 only and plays
 // - the gas analyzer's telnet session on TCP port 818: login prompts, then each command line
 //   answered from a table of values that the set commands change (answers end in LF CR);
+//   three refused logins close the line;
 // - the analyzer's info block on UDP port 818, asked for by CUGAPing;
 // - the network adapters' SICP replies on UDP port 818, as FensaVan searches and sets them up.
 // Options: --model UGA|UGA_LT|UGAPM|UGA_HT  --user U  --password P  --serial N  --version V
@@ -279,9 +280,11 @@ static class DeviceStub
 						return;
 					if (LoginMatches(local, u, pw))
 						break;
+					// The third refusal closes the line without a last "Bye": the connectors'
+					// drains end on the closed line, which is then closed for their Disconnect too.
 					if (tries == 3)
 					{
-						Send(s, "\r\nConnection denied.\n\rBye\n\r");
+						Send(s, "\r\nConnection denied.\n\r");
 						return;
 					}
 					Send(s, "\r\nConnection denied.\n\rName:");
