@@ -19,33 +19,11 @@ namespace FensaVan
             SetupInfo.AddField(this, "User", this.userText, 0);
             SetupInfo.AddField(this, "Password", this.passText, 1);
             this.passText.PasswordChar = '*';
-            // 
-            // okButton
-            // 
             this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this.okButton.Location = new System.Drawing.Point(120, 77);
-            this.okButton.Name = "okButton";
-            this.okButton.Size = new System.Drawing.Size(75, 28);
-            this.okButton.Text = "OK";
-            // 
-            // cancelButton
-            // 
-            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.cancelButton.Location = new System.Drawing.Point(205, 77);
-            this.cancelButton.Name = "cancelButton";
-            this.cancelButton.Size = new System.Drawing.Size(75, 28);
-            this.cancelButton.Text = "Cancel";
+            SetupInfo.AddButtons(this, this.okButton, this.cancelButton, 77);
             // 
             // AskUserPass
             // 
-            this.AcceptButton = this.okButton;
-            this.CancelButton = this.cancelButton;
-            this.ClientSize = new System.Drawing.Size(300, 120);
-            this.Controls.Add(this.okButton);
-            this.Controls.Add(this.cancelButton);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
             this.Name = "AskUserPass";
             this.Text = "Login";
             this.ResumeLayout(false);

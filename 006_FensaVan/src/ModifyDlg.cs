@@ -33,33 +33,11 @@ namespace FensaVan
             this.userText.MaxLength = FIELD_LENGTH;
             this.passText.MaxLength = FIELD_LENGTH;
             this.passText.PasswordChar = '*';
-            // 
-            // okButton
-            // 
-            this.okButton.Location = new System.Drawing.Point(120, 105);
-            this.okButton.Name = "okButton";
-            this.okButton.Size = new System.Drawing.Size(75, 28);
-            this.okButton.Text = "OK";
             this.okButton.Click += new System.EventHandler(this.OnOK);
-            // 
-            // cancelButton
-            // 
-            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.cancelButton.Location = new System.Drawing.Point(205, 105);
-            this.cancelButton.Name = "cancelButton";
-            this.cancelButton.Size = new System.Drawing.Size(75, 28);
-            this.cancelButton.Text = "Cancel";
+            SetupInfo.AddButtons(this, this.okButton, this.cancelButton, 105);
             // 
             // ModifyDlg
             // 
-            this.AcceptButton = this.okButton;
-            this.CancelButton = this.cancelButton;
-            this.ClientSize = new System.Drawing.Size(300, 150);
-            this.Controls.Add(this.okButton);
-            this.Controls.Add(this.cancelButton);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
             this.Name = "ModifyDlg";
             this.Text = "Modify Device Name and Login parameters";
             this.Load += new System.EventHandler(this.ModifyDlg_Load);

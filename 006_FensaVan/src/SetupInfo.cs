@@ -42,35 +42,13 @@ namespace FensaVan
             this.dhcpButton.Size = new System.Drawing.Size(90, 28);
             this.dhcpButton.Text = "Start DHCP";
             this.dhcpButton.Click += new System.EventHandler(this.OnDHCP);
-            // 
-            // okButton
-            // 
-            this.okButton.Location = new System.Drawing.Point(120, 165);
-            this.okButton.Name = "okButton";
-            this.okButton.Size = new System.Drawing.Size(75, 28);
-            this.okButton.Text = "OK";
             this.okButton.Click += new System.EventHandler(this.OnOK);
-            // 
-            // cancelButton
-            // 
-            this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this.cancelButton.Location = new System.Drawing.Point(205, 165);
-            this.cancelButton.Name = "cancelButton";
-            this.cancelButton.Size = new System.Drawing.Size(75, 28);
-            this.cancelButton.Text = "Cancel";
+            AddButtons(this, this.okButton, this.cancelButton, 165);
             // 
             // SetupInfo
             // 
-            this.AcceptButton = this.okButton;
-            this.CancelButton = this.cancelButton;
-            this.ClientSize = new System.Drawing.Size(300, 210);
             this.Controls.Add(this.resetLogin);
             this.Controls.Add(this.dhcpButton);
-            this.Controls.Add(this.okButton);
-            this.Controls.Add(this.cancelButton);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
             this.Name = "SetupInfo";
             this.Text = "Setup IP parameters and reset Login parameters";
             this.Load += new System.EventHandler(this.SetupInfo_Load);
@@ -107,6 +85,28 @@ namespace FensaVan
             field.Size = new System.Drawing.Size(160, 20);
             form.Controls.Add(text);
             form.Controls.Add(field);
+        }
+
+        /// <summary>
+        /// OK and Cancel at the given height of a fixed dialog, which they accept and cancel.
+        /// </summary>
+        internal static void AddButtons(Form form, Button ok, Button cancel, int top)
+        {
+            ok.Location = new System.Drawing.Point(120, top);
+            ok.Size = new System.Drawing.Size(75, 28);
+            ok.Text = "OK";
+            cancel.DialogResult = DialogResult.Cancel;
+            cancel.Location = new System.Drawing.Point(205, top);
+            cancel.Size = new System.Drawing.Size(75, 28);
+            cancel.Text = "Cancel";
+            form.AcceptButton = ok;
+            form.CancelButton = cancel;
+            form.ClientSize = new System.Drawing.Size(300, top + 45);
+            form.Controls.Add(ok);
+            form.Controls.Add(cancel);
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.MaximizeBox = false;
+            form.MinimizeBox = false;
         }
 
         private void SetupInfo_Load(object sender, EventArgs e)
