@@ -195,7 +195,7 @@ namespace UGAUtilLib
 			{
 				while (true)
 				{
-					string text = BufferText(m_inBuffer.Count);
+					string text = BufferText();
 					int found = -1;
 					int foundAt = text.Length;
 					for (int i = 0; i < patterns.Length; i++)
@@ -236,10 +236,10 @@ namespace UGAUtilLib
 			return true;
 		}
 
-		private string BufferText(int count)
+		private string BufferText()
 		{
-			char[] chars = new char[count];
-			for (int i = 0; i < count; i++)
+			char[] chars = new char[m_inBuffer.Count];
+			for (int i = 0; i < chars.Length; i++)
 			{
 				chars[i] = (char)m_inBuffer[i];
 			}

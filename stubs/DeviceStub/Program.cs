@@ -247,17 +247,10 @@ static class DeviceStub
 		lock (padlock)
 		{
 			foreach (byte[] adapter in adapters)
-				if (Same(adapter, Pad(local.GetAddressBytes()), IP, 4))
+				if (local.Equals(new IPAddress(new byte[] { adapter[IP], adapter[IP + 1], adapter[IP + 2], adapter[IP + 3] })))
 					return u == Text(adapter, USER, 16) && pw == Text(adapter, PASS, 16);
 			return u == table["ZPNM?"] && pw == table["ZPPW?"];
 		}
-	}
-
-	static byte[] Pad(byte[] ip)
-	{
-		byte[] p = new byte[100];
-		Put(p, IP, ip);
-		return p;
 	}
 
 	static void Session(TcpClient client)
