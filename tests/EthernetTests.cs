@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading;
 using InstrumentLib;
 using Xunit;
 
@@ -60,6 +61,36 @@ public class EthernetTests
 			Assert.Equal(CurrentModeType.READY, mode);
 			Assert.True(uga.Disconnect());
 			Assert.False(conn.bConnected);
+		}
+	}
+
+	[Fact]
+	public void QueriesFromTwoThreadsGetTheirOwnReplies()
+	{
+		using (new StubProcess("DeviceStub.exe", "--user admin --password secret"))
+		{
+			CTelnetConnector link = new CTelnetConnector();
+			link.deviceName = "127.0.0.1";
+			link.PortNumber = 818;
+			link.Username = "admin";
+			link.Passwd = "secret";
+			Assert.True(link.Connect());
+			CUGAInstrument uga = new CUGAInstrument();
+			uga.Connector = link;
+			bool mixed = false;
+			Thread other = new Thread(() =>
+			{
+				double chamber;
+				for (int i = 0; i < 30 && !mixed; i++)
+					mixed = !uga.QueryChamberPressure(out chamber) || chamber != 0.001;
+			});
+			other.Start();
+			double backing;
+			for (int i = 0; i < 30 && !mixed; i++)
+				mixed = !uga.QueryBackingLinePressure(out backing) || backing != 2.5;
+			other.Join();
+			link.Disconnect();
+			Assert.False(mixed);
 		}
 	}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using FensaVan;
 using InstrumentLib;
@@ -68,19 +69,28 @@ public class FensaVanTests
 		{
 			setup.Activate();
 			setup.Broadcast();
+			Task<bool> again = Task.Run(() => setup.Broadcast());
+			Assert.True(again.Wait(5000) && again.Result);
 			IPEndPoint host = new IPEndPoint(IPAddress.Any, 0);
 			device.Receive(ref host);
 			foreach (string reply in new string[] { "SRS\0\0\x01", "XYZ\0\0\x01", "SRS\0\0\x02" })
-			{
-				byte[] packet = new byte[100];
-				for (int i = 0; i < reply.Length; i++)
-					packet[i] = (byte)reply[i];
-				device.Send(packet, packet.Length, host);
-			}
+				Reply(device, host, reply);
 			setup.Listen(n => { });
+			Reply(device, host, "XYZ\0\0\x01");
+			CRemoteNIC answer = null;
+			setup.ListenOneCard(ref answer);
 			setup.Deactivate();
+			Assert.Null(answer);
 		}
 		Assert.Equal(1, setup.getCardCount());
+	}
+
+	static void Reply(UdpClient device, IPEndPoint host, string start)
+	{
+		byte[] packet = new byte[100];
+		for (int i = 0; i < start.Length; i++)
+			packet[i] = (byte)start[i];
+		device.Send(packet, packet.Length, host);
 	}
 
 	[Fact]

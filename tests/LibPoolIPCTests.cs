@@ -46,7 +46,6 @@ public class LibPoolIPCTests
 	public void LockWaitsOnTheNamedMutexOnlyAtTheOutermostLevel()
 	{
 		LibPoolIPCProxy.Lock(1, false);
-		LibPoolIPCProxy.Unlock(1, false);
 		using (Mutex mutex = new Mutex(false, "MUTEXIPCUGA1"))
 		{
 			LibPoolIPCProxy.Lock(0, false);
@@ -57,6 +56,7 @@ public class LibPoolIPCTests
 			LibPoolIPCProxy.Unlock(0, false);
 			Assert.True(TakenElsewhere(mutex));
 		}
+		LibPoolIPCProxy.Unlock(1, false);
 	}
 
 	static bool TakenElsewhere(Mutex mutex)

@@ -1,3 +1,8 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using LibPoolTCPCSharp;
 using Xunit;
 
@@ -48,6 +53,40 @@ public class LibPoolTCPTests
 			Assert.True(LibPoolTCPProxy.IsAccessDenied(handle));
 			LibPoolTCPProxy.Unregister(handle);
 		}
+	}
+
+	[Fact]
+	public void ProxiedLinkRefusedWithByeStillDisconnects()
+	{
+		TcpListener unit = new TcpListener(IPAddress.Loopback, 0);
+		unit.Start();
+		Thread serve = new Thread(() =>
+		{
+			using (TcpClient client = unit.AcceptTcpClient())
+			{
+				NetworkStream stream = client.GetStream();
+				StreamReader reader = new StreamReader(stream);
+				Send(stream, "Name:\r\nPassword:\r\nBye");
+				string line;
+				while ((line = reader.ReadLine()) != null && line != "ZCLS")
+				{
+				}
+				Send(stream, "bye\r\n");
+			}
+		});
+		serve.Start();
+		int handle = LibPoolTCPProxy.Register("127.0.0.1", ((IPEndPoint)unit.LocalEndpoint).Port, "admin", "secret", "proxy");
+		Assert.False(LibPoolTCPProxy.Connect(handle));
+		Assert.True(LibPoolTCPProxy.Disconnect(handle));
+		LibPoolTCPProxy.Unregister(handle);
+		serve.Join();
+		unit.Stop();
+	}
+
+	static void Send(NetworkStream stream, string text)
+	{
+		byte[] bytes = Encoding.ASCII.GetBytes(text);
+		stream.Write(bytes, 0, bytes.Length);
 	}
 
 	[Fact]

@@ -62,10 +62,9 @@ namespace InstrumentLib
 
         public IEnumerator GetEnumerator()
 		{
-            // Before Init, GetEnumerator returns null, so a foreach over the pool throws instead
-            // of running zero times.
+            // Before Init there is no list, so a foreach over the pool runs zero times.
             if (m_ConnectorList == null)
-                return null;
+                return new ArrayList().GetEnumerator();
             return m_ConnectorList.GetEnumerator();
         }
 
@@ -151,14 +150,15 @@ namespace InstrumentLib
             foreach (string strPort in SerialPort.GetPortNames())
             {
                 // Only names of the form COM followed by a number are kept. Anything else is
-                // skipped, and the text after "COM" must parse as a number.
+                // skipped, and so is a name whose text after "COM" is not an Int16 number.
                 if (strPort.Length < 3)
                     continue;
                 if (strPort.Substring(0, 3).CompareTo("COM") != 0)
                     continue;
-                // A suffix that is not a number, or one beyond the Int16 range, throws
-                // FormatException or OverflowException.
-                iPortNo = Convert.ToInt16(strPort.Substring(3)); 
+                short portNo;
+                if (!Int16.TryParse(strPort.Substring(3), out portNo))
+                    continue;
+                iPortNo = portNo; 
                 ListPort.Add(iPortNo);
             }
         }

@@ -110,6 +110,13 @@ namespace InstrumentLib
 			// marked connected is also closed.
 			if (this.m_telnet.IsConnected())
 			{
+				// The monitor is stopped before the close exchange, so no keep-alive line can come
+				// between ZCLS and its bye. A login that failed never started a monitor.
+				this.m_monitorKilledEvent.Set();
+				if (this.m_MonitorThread != null)
+				{
+					this.m_MonitorThread.Join();
+				}
 				this.rwLock.AcquireReaderLock(-1);
 				base.bConnected = false;
 				base.bAvailable = true;
@@ -119,11 +126,6 @@ namespace InstrumentLib
 				string reply = "";
 				this.m_telnet.WaitFor("bye\r\n", ref reply, closeCommand);
 				this.m_telnet.Disconnect();
-				// The monitor is stopped only after the socket is closed, while the reader lock is
-				// still held; the monitor also takes only a reader lock, so Join does not block on
-				// it.
-				this.m_monitorKilledEvent.Set();
-				this.m_MonitorThread.Join();
 				this.rwLock.ReleaseReaderLock();
 			}
 			return true;

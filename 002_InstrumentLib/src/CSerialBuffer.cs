@@ -36,9 +36,8 @@ namespace InstrumentLib
             for (i = 0; i < data.Count; i++)
             {
                 enu.MoveNext();
-                // Appending a byte to a string adds its decimal number, not a character. A byte 65
-                // gives "65", not "A".
-                str += enu.Current;
+                // Each byte becomes the char with the same code, as in ReadAvailable.
+                str += (char)enu.Current;
             }
             return str;
         }

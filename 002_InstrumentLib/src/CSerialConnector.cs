@@ -96,7 +96,7 @@ namespace InstrumentLib
 			this.ThreadKilledEvent = new ManualResetEvent(false);
 			this.m_buf = new CSerialBuffer();
 			this.m_bufBytes = new byte[4];
-			this.m_bufData = new byte[8192];
+			this.m_bufData = new byte[this.m_port.ReadBufferSize];
 			// The index order matters: WaitLineDisconnection reads 0 as a pin change, 1 as the
 			// kill event and 2 as incoming data.
 			this.waitHandles = new WaitHandle[]
@@ -203,6 +203,8 @@ namespace InstrumentLib
 				}
 				catch (Exception)
 				{
+					// A port opened before the failure is closed again and its handlers removed.
+					this.Disconnect();
 					base.bConnected = false;
 					base.strStatus = "Disconnected";
 				}
@@ -283,11 +285,11 @@ namespace InstrumentLib
 				return;
 			}
 			this.LockBuffer();
-			int bytesToRead = this.m_port.BytesToRead;
 			try
 			{
-				// One read takes at most what BytesToRead reported, which must not exceed the
-				// 8192-byte m_bufData.
+				// One read takes what BytesToRead reported; m_bufData is as large as the port's
+				// read buffer.
+				int bytesToRead = this.m_port.BytesToRead;
 				int bytesRead = this.m_port.Read(this.m_bufData, 0, bytesToRead);
 				for (int i = 0; i < bytesRead; i++)
 				{
@@ -329,6 +331,7 @@ namespace InstrumentLib
 
 		public override bool SendCommand(string command)
 		{
+			bool result = true;
 			try
 			{
 				this.LockBuffer();
@@ -338,13 +341,14 @@ namespace InstrumentLib
 			{
 				Console.Write("WRITING error");
 				Console.WriteLine(ex.Message);
+				result = false;
 			}
 			finally
 			{
 				this.UnlockBuffer();
 			}
-			// Always reports success; a write error is only written to the console.
-			return true;
+			// A write error is written to the console and reported as false.
+			return result;
 		}
 
 		public override bool Receive(ref string rcv, int timeout)
@@ -549,9 +553,9 @@ namespace InstrumentLib
 				this.UnlockBuffer();
 				if (mustWait)
 				{
-					// 258 is WaitHandle.WaitTimeout: no data for 5 seconds ends the read with
-					// failure, whatever nTimeOut was.
-					int signaled = WaitHandle.WaitAny(this.waitOtherHandles, 5000, false);
+					// 258 is WaitHandle.WaitTimeout: no data for nTimeOut milliseconds ends the
+					// read with failure.
+					int signaled = WaitHandle.WaitAny(this.waitOtherHandles, nTimeOut, false);
 					if (258 == signaled)
 					{
 						return false;
@@ -567,12 +571,15 @@ namespace InstrumentLib
 				this.UnlockBuffer();
 				if (ok)
 				{
-					// The terminator is matched one character at a time and the count is never
-					// reset, so "\n\r" still matches if other bytes come between its two
-					// characters.
+					// The terminator is matched one character at a time; any other byte starts
+					// the match again, so only its characters in a row end the line.
 					if (ch == Convert.ToByte(term[matched]))
 					{
 						matched++;
+					}
+					else
+					{
+						matched = ch == Convert.ToByte(term[0]) ? 1 : 0;
 					}
 					// Each byte is turned into one character, so only single-byte text reads
 					// correctly; the terminator stays in the result.

@@ -7,8 +7,8 @@ using UtilLib;
 namespace InstrumentLib
 {
 	/// <summary>
-	/// Telnet link. Query, SendCommand and Disconnect take a reader lock, so they may run at the
-	/// same time as one another; the lock only keeps out a writer.
+	/// Telnet link. Query takes the writer lock, so one exchange of command and reply runs at a
+	/// time; SendCommand and Disconnect take a reader lock, which only keeps out a Query.
 	/// </summary>
 	public class CTelnetConnector : CConnector
 	{
@@ -95,7 +95,7 @@ namespace InstrumentLib
 			}
 			try
 			{
-				this.rwLock.AcquireReaderLock(-1);
+				this.rwLock.AcquireWriterLock(-1);
 				response = "";
 				// Clears pending input first so that the reply read belongs to this command.
 				this.m_telnet.Clear();
@@ -116,7 +116,7 @@ namespace InstrumentLib
 			}
 			finally
 			{
-				this.rwLock.ReleaseReaderLock();
+				this.rwLock.ReleaseWriterLock();
 			}
 			return true;
 		}
@@ -189,17 +189,23 @@ namespace InstrumentLib
 			if (base.bConnected)
 			{
 				this.rwLock.AcquireReaderLock(-1);
-				base.bConnected = false;
-				base.bAvailable = true;
-				base.strStatus = "Disconnected";
-				// Asks the instrument to close the session and waits for its "bye" before dropping
-				// the socket.
-				string closeCommand = "ZCLS\r\n";
-				this.m_telnet.SendMessage(closeCommand);
-				string reply = "";
-				this.m_telnet.WaitFor("bye\r\n", ref reply, closeCommand);
-				this.m_telnet.Disconnect();
-				this.rwLock.ReleaseReaderLock();
+				try
+				{
+					base.bConnected = false;
+					base.bAvailable = true;
+					base.strStatus = "Disconnected";
+					// Asks the instrument to close the session and waits for its "bye" before
+					// dropping the socket.
+					string closeCommand = "ZCLS\r\n";
+					this.m_telnet.SendMessage(closeCommand);
+					string reply = "";
+					this.m_telnet.WaitFor("bye\r\n", ref reply, closeCommand);
+					this.m_telnet.Disconnect();
+				}
+				finally
+				{
+					this.rwLock.ReleaseReaderLock();
+				}
 			}
 			return true;
 		}
@@ -208,12 +214,18 @@ namespace InstrumentLib
 		{
 			bool result = false;
 			this.rwLock.AcquireReaderLock(-1);
-			result = this.m_telnet.SendMessage(command);
-			if (base.errorLogger != null && base.errorLogger.bLogging)
+			try
 			{
-				base.errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command + "\r\n");
+				result = this.m_telnet.SendMessage(command);
+				if (base.errorLogger != null && base.errorLogger.bLogging)
+				{
+					base.errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command + "\r\n");
+				}
 			}
-			this.rwLock.ReleaseReaderLock();
+			finally
+			{
+				this.rwLock.ReleaseReaderLock();
+			}
 			if (!result)
 			{
 				if (base.errorLogger != null && base.errorLogger.bLogging)
@@ -374,13 +386,16 @@ namespace InstrumentLib
 			{
 				ping.InitSocketLib();
 				result = ping.SendRequest(this.deviceName, "123456789_123456789_1234567");
-				ping.ReleaseSocketLib();
 				strInfo = ping.GetAnswer();
 			}
 			catch (Exception ex)
 			{
 				MessageBox.Show(ex.Message);
 				result = false;
+			}
+			finally
+			{
+				ping.ReleaseSocketLib();
 			}
 			return result;
 		}

@@ -185,28 +185,34 @@ namespace InstrumentLib
 			if (bConnected)
 			{
 				rwLock.AcquireWriterLock(-1);
-				bConnected = false;
-				bAvailable = true;
-                strStatus = "Disconnected";
-				// The session is closed by sending ZCLS and waiting for "bye"; a return of 0 from
-				// WaitFor means the reply did not come, and the method then reports false, though
-				// the link is dropped either way.
-				string command = "ZCLS\r\n";
-				m_telnet.SendMessage(command);
-				if(errorLogger!= null && errorLogger.bLogging)
-					errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command+ "\r\n");
-
-				string strRes="";
-				ret = m_telnet.WaitFor("bye", ref strRes, command);
-				if(errorLogger!= null && errorLogger.bLogging)
-					errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":response  " + strRes+ "\r\n");
-
-				m_telnet.Disconnect();
-				if (instrument!=null)
+				try
 				{
-					instrument.CleanConnection();
+					bConnected = false;
+					bAvailable = true;
+					strStatus = "Disconnected";
+					// The session is closed by sending ZCLS and waiting for "bye"; a return of 0
+					// from WaitFor means the reply did not come, and the method then reports false,
+					// though the link is dropped either way.
+					string command = "ZCLS\r\n";
+					m_telnet.SendMessage(command);
+					if(errorLogger!= null && errorLogger.bLogging)
+						errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command+ "\r\n");
+
+					string strRes="";
+					ret = m_telnet.WaitFor("bye", ref strRes, command);
+					if(errorLogger!= null && errorLogger.bLogging)
+						errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":response  " + strRes+ "\r\n");
+
+					m_telnet.Disconnect();
+					if (instrument!=null)
+					{
+						instrument.CleanConnection();
+					}
 				}
-				rwLock.ReleaseWriterLock();
+				finally
+				{
+					rwLock.ReleaseWriterLock();
+				}
 				if (ret==0)
 					return false;
 			}
@@ -218,10 +224,16 @@ namespace InstrumentLib
 			bool bRet = false;
 
 			rwLock.AcquireWriterLock(-1);
-			bRet = m_telnet.SendMessage(command);
-			if(errorLogger!= null && errorLogger.bLogging)
-				errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command+ "\r\n");
-			rwLock.ReleaseWriterLock();
+			try
+			{
+				bRet = m_telnet.SendMessage(command);
+				if(errorLogger!= null && errorLogger.bLogging)
+					errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command+ "\r\n");
+			}
+			finally
+			{
+				rwLock.ReleaseWriterLock();
+			}
 
 			if(!bRet)
 			{
@@ -385,7 +397,6 @@ namespace InstrumentLib
 				{
 					ret = respObj.SendRequest(deviceName, "123456789_123456789_1234567");
 				}
-				respObj.ReleaseSocketLib();
 
 				if (ret)
 					strInfo = respObj.GetAnswer();
@@ -396,6 +407,10 @@ namespace InstrumentLib
 			{
 				MessageBox.Show(e.Message);
 				ret = false;
+			}
+			finally
+			{
+				respObj.ReleaseSocketLib();
 			}
 			return ret;
 		}

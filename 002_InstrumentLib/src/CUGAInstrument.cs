@@ -644,7 +644,7 @@ namespace InstrumentLib
             if (!m_connector.Query("ZQHZ?", out strRes))
             {
                 fValue = 0;
-                ChamberPressure = fValue;
+                TPRPM = fValue;
                 return false;
             }
 
@@ -684,7 +684,7 @@ namespace InstrumentLib
             if (!m_connector.Query("ZQCU?", out strRes))
             {
                 fValue = 0;
-                ChamberPressure = fValue;
+                TPCurrent = fValue;
                 return false;
             }
 
@@ -721,7 +721,7 @@ namespace InstrumentLib
             if (!m_connector.Query("ZQTT?", out strRes))
             {
                 fValue = 0;
-                ChamberPressure = fValue;
+                TPTemperature = fValue;
                 return false;
             }
 
@@ -759,7 +759,7 @@ namespace InstrumentLib
             if (!m_connector.Query("ZQTD?", out strRes))
             {
                 fValue = 0;
-                ChamberPressure = fValue;
+                CapillaryTemperature = fValue;
                 return false;
             }
 
@@ -797,7 +797,7 @@ namespace InstrumentLib
             if (!m_connector.Query("ZQTB?", out strRes))
             {
                 fValue = 0;
-                ChamberPressure = fValue;
+                ChamberTemperature = fValue;
                 return false;
             }
 
@@ -835,7 +835,7 @@ namespace InstrumentLib
             if (!m_connector.Query("ZQTC?", out strRes))
             {
                 fValue = 0;
-                ChamberPressure = fValue;
+                SampleLineTemperature = fValue;
                 return false;
             }
 

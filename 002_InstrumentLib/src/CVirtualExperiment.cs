@@ -106,10 +106,8 @@ namespace InstrumentLib
 			BypassPressureDownCoef = -(Math.Log(MinBypassLinePressure/atmPressure)) / BypassPressureDownTime;
 			BypassPressureUpCoef  = -(Math.Log(MinBypassLinePressure/atmPressure)) / BypassPressureUpTime;
 
-			// The backing coefficients divide by the bypass times (30 s), so
-			// BackingPressureDownTime and BackingPressureUpTime have no effect on the model.
-			BackingPressureDownCoef = -(Math.Log(MinBackingLinePressure/atmPressure)) / BypassPressureDownTime;
-			BackingPressureUpCoef = -(Math.Log(MinBackingLinePressure/atmPressure)) / BypassPressureUpTime;
+			BackingPressureDownCoef = -(Math.Log(MinBackingLinePressure/atmPressure)) / BackingPressureDownTime;
+			BackingPressureUpCoef = -(Math.Log(MinBackingLinePressure/atmPressure)) / BackingPressureUpTime;
 
 
 			TurboPressureFirstDownCoef = -(Math.Log(MedChamberPressure/atmPressure)) / TurboPressureFirstTimeDown;

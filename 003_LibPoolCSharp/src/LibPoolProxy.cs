@@ -34,6 +34,11 @@ namespace LibPoolCSharp
         {
             if (m_ConnectorInfoList != null)
             {
+                // Open ports are closed first; a dropped connector could not be closed later.
+                foreach (ConnectorInfo info in m_ConnectorInfoList)
+                {
+                    info.connector.Disconnect();
+                }
                 m_ConnectorInfoList.Clear();
             }
         }

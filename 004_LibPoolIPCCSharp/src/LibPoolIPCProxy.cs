@@ -284,7 +284,8 @@ namespace LibPoolIPCCSharp
             return retObj;
         }
 
-        private static int m_nCount;
+        // One nesting count per device, each guarded by that device's lock object.
+        private static int[] m_nCount = new int[5];
         private static List<object> lockObjects;
         public static void Lock(int ind, bool bDeep)
         {
@@ -322,20 +323,21 @@ namespace LibPoolIPCCSharp
             {
                 // A deep lock resets the nesting count, so this call waits on the mutex even if
                 // earlier Lock calls are still counted.
-                if (bDeep) m_nCount = 0;
+                if (bDeep) m_nCount[ind] = 0;
             }
 
             // Only the outermost Lock, when the count is 0, waits on the mutex; nested calls just
             // raise the count. This lets the same caller lock again without blocking on itself.
-            if (mutexexists && m_nCount == 0)
+            if (mutexexists && m_nCount[ind] == 0)
             {
                 
                 mutex.WaitOne();
                 //-- Отрубается здесь, если другой завис с мьютексом
             }
+            if (mutex != null) mutex.Close();
             lock (lockObjects[ind])
             {
-                ++m_nCount;
+                ++m_nCount[ind];
             }
         }
 
@@ -351,7 +353,7 @@ namespace LibPoolIPCCSharp
             lock (lockObjects[ind])
             {
                 // Unlock without a matching Lock does nothing, so the count never goes negative.
-                if (0 == m_nCount) return;
+                if (0 == m_nCount[ind]) return;
             
                 bool mutexexists = false;
                 Mutex mutex = null;
@@ -369,11 +371,11 @@ namespace LibPoolIPCCSharp
 
                 // A deep unlock forces the count to 1, so the mutex is released once and the count
                 // ends at 0, whatever the nesting depth.
-                if (bDeep) m_nCount = 1;
+                if (bDeep) m_nCount[ind] = 1;
 
                 // The mutex is released only when the outermost level unwinds. Nested Unlock calls
                 // just lower the count.
-                if (mutexexists && m_nCount == 1)
+                if (mutexexists && m_nCount[ind] == 1)
                 {
                     try
                     {
@@ -383,11 +385,12 @@ namespace LibPoolIPCCSharp
                     {
                         // If the release fails, this increment cancels the decrement below, so the
                         // count stays as it was.
-                        ++m_nCount;
+                        ++m_nCount[ind];
                     }
                 }
+                if (mutex != null) mutex.Close();
 
-                --m_nCount;
+                --m_nCount[ind];
             }
         }
         public static bool WaitLineDisconnection(int ind)

@@ -88,19 +88,22 @@ namespace LibPoolTCPCSharp
 		{
 			bool success = false;
 
-			for(int i=0; i < m_list.Count; i++)
+			lock(lockObject)
 			{
-				TCPWrapper tws = (TCPWrapper)m_list[i];
-				if(tws.handle == handle)
+				for(int i=0; i < m_list.Count; i++)
 				{
-					tws.connector = CConnectorFactory.CreateTelnetConnector(ConnectorType.Telnet_MNS, strProxyID);
-					tws.connector.deviceName = strDeviceName;
-					tws.connector.PortNumber = nPort;
-					tws.connector.Passwd = strPass;
-					tws.connector.Username = strUser;
+					TCPWrapper tws = (TCPWrapper)m_list[i];
+					if(tws.handle == handle)
+					{
+						tws.connector = CConnectorFactory.CreateTelnetConnector(ConnectorType.Telnet_MNS, strProxyID);
+						tws.connector.deviceName = strDeviceName;
+						tws.connector.PortNumber = nPort;
+						tws.connector.Passwd = strPass;
+						tws.connector.Username = strUser;
 
-					success = true;
-					break;
+						success = true;
+						break;
+					}
 				}
 			}
 
@@ -158,13 +161,16 @@ namespace LibPoolTCPCSharp
 		{
 			CTelnetConnector con = null;
 
-			for(int i=0; i < m_list.Count; i++)
+			lock(lockObject)
 			{
-				TCPWrapper tws = (TCPWrapper)m_list[i];
-				if(tws.handle == handle)
+				for(int i=0; i < m_list.Count; i++)
 				{
-					con = tws.connector;
-					break;
+					TCPWrapper tws = (TCPWrapper)m_list[i];
+					if(tws.handle == handle)
+					{
+						con = tws.connector;
+						break;
+					}
 				}
 			}
 

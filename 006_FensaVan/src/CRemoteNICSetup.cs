@@ -272,10 +272,11 @@ namespace FensaVan
 					for (int j = 0; j < m_networkInfoList[i].localIPList.Count; j++)
 					{
 						// Binds the socket to a local address so the send leaves through that
-						// interface. A socket can be bound only once, so a second address makes
-						// Bind throw and the exception is shown to the user.
-						m_socket.Bind(
-							new IPEndPoint(m_networkInfoList[i].localIPList[j], 0));
+						// interface. A socket can be bound only once, so the first address is kept
+						// and the replies come back to it.
+						if (!m_socket.IsBound)
+							m_socket.Bind(
+								new IPEndPoint(m_networkInfoList[i].localIPList[j], 0));
 					}
 
 					m_socket.SendTo(data, data.Length, SocketFlags.None, endpoint);
@@ -533,11 +534,11 @@ namespace FensaVan
 
 			bool bValidSicpTag = false;
 			SicpParameters prm = (SicpParameters) ReadStructFromBytes(data, typeof(SicpParameters));
-			card = new CRemoteNIC(prm);
+			CRemoteNIC newCard = new CRemoteNIC(prm);
 
             // check the SICP tag of the device.
 			List<byte> list = new List<byte>();
-			if (card.getTag(ref list))
+			if (newCard.getTag(ref list))
 			{
 				string strTag = "";
 				// Only the first three tag bytes are compared; the fourth byte is ignored.
@@ -553,15 +554,16 @@ namespace FensaVan
 			}
 
             // make sure it is a remote-enabled device.
-			if (bValidSicpTag && card.getClassID() != 1)
+			if (bValidSicpTag && newCard.getClassID() != 1)
 			{
 				bValidSicpTag = false;
 			}
 
-			//if the card has no tag, it must be a unknown machine.
+			//if the card has no tag, it must be a unknown machine; the caller's card stays as it was.
 			if (!bValidSicpTag)
 				return false;
 
+			card = newCard;
 			return true;
 		}
 

@@ -17,6 +17,10 @@ namespace FensaVan
             {
                 components.Dispose();
             }
+            if (disposing && m_boldFont != null)
+            {
+                m_boldFont.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -292,6 +296,8 @@ namespace FensaVan
         private Button testButton;
         private CRemoteNICSetup m_setup;
         private ListViewItem lvItem;
+        // The one bold font of the cards ready for setup, disposed with the form.
+        private Font m_boldFont;
         #endregion
         #region Events
         private void SearchForm_Load(object sender, EventArgs e)
@@ -418,10 +424,16 @@ namespace FensaVan
             object[] parms = { ret, EventArgs.Empty };
 
             // BeginInvoke throws if the window handle does not exist, so the results are dropped
-            // if the form has no handle when the scan ends.
+            // if the form has no handle when the scan ends, or loses it while they are queued.
             if (this.IsHandleCreated)
             {
-                BeginInvoke(new EventHandler(UpdateFields), parms);
+                try
+                {
+                    BeginInvoke(new EventHandler(UpdateFields), parms);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
 
             UpdateStatus(-1);
@@ -435,7 +447,13 @@ namespace FensaVan
             object[] parms = { n, EventArgs.Empty };
             if (this.IsHandleCreated)
             {
-                BeginInvoke(new EventHandler(UpdateStatusBar), parms);
+                try
+                {
+                    BeginInvoke(new EventHandler(UpdateStatusBar), parms);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
         }
 
@@ -513,7 +531,9 @@ namespace FensaVan
                 if (status == 2)
                 {	
                     lvi.BackColor = Color.FromArgb(220, 238, 220);
-                    lvi.Font = new Font(nicList.Font, FontStyle.Bold);
+                    if (m_boldFont == null)
+                        m_boldFont = new Font(nicList.Font, FontStyle.Bold);
+                    lvi.Font = m_boldFont;
                     
                     if (!bFirstConnected)
                     {
