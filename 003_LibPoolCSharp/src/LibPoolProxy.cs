@@ -106,9 +106,9 @@ namespace LibPoolCSharp
             }
             // The entry is removed whatever the disconnect result is, so a later call for this
             // port starts again with a fresh connector and the default baud rate.
-            bool bele = connector.Disconnect();
+            bool bResult = connector.Disconnect();
             RemoveFromList(connector);
-            return bele;
+            return bResult;
         }
         
         /// <summary>
