@@ -107,8 +107,7 @@ namespace LibPoolIPCCSharp
             try
             {
                 UGARemote.IMultiUGARemote retObj = GetRemoteObject();
-                bool bRes = retObj.Connect(ind);
-                return bRes;
+                return retObj.Connect(ind);
             }
             catch (Exception)
             {
@@ -301,15 +300,12 @@ namespace LibPoolIPCCSharp
                 for (int i = 0; i < 5; i++) lockObjects.Add(new Object());
             }
 
-            int nMutexInd = ind + 1;
             try
             {
-                string mtName = @"MUTEXIPCUGA";
-
                 // The mutex name is the fixed prefix plus ind + 1, so ind 0 opens MUTEXIPCUGA1. If
                 // no mutex by that name exists, Lock still counts the call but never waits, so
                 // callers are not serialized.
-                mutex = Mutex.OpenExisting(mtName + (nMutexInd).ToString());
+                mutex = Mutex.OpenExisting(@"MUTEXIPCUGA" + Convert.ToString(ind + 1));
                 mutexexists = true;
 
             }
