@@ -362,14 +362,14 @@ namespace LibPoolTCPCSharp
 			if(con == null)
 				return false;
 
-			byte[] arr2 = new byte[nChars];
+			byte[] bytes = new byte[nChars];
 			
-			bool bRet = con.ReadBytes(nChars, arr2);
-			if(bRet == true)
+			bool bRet = con.ReadBytes(nChars, bytes);
+			if(bRet)
 			{
 				for(int i=0; i < nChars; i++)
 				{
-					arr[i] = (char)arr2[i];
+					arr[i] = (char)bytes[i];
 				}
 			}
 			return bRet;
@@ -398,7 +398,7 @@ namespace LibPoolTCPCSharp
 			string str = "";
 			bool bRet = con.RequestInfo(ref str, dwTimeOut);
 
-			if(bRet == false || str == null) return false;
+			if(!bRet || str == null) return false;
 
 			nOut = str.Length;
 			if(nOut > nMax)

@@ -9,10 +9,5 @@ namespace LibPoolTCPCSharp
 	{
 		public int handle;
 		public CTelnetConnector connector;
-
-		public TCPWrapper()
-		{
-		}
-
 	}
 }
