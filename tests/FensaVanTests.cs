@@ -52,7 +52,7 @@ public class FensaVanTests
 			Assert.Equal("00-11-22-33-44-01", card.getStringMAC());
 			Assert.Equal("10.9.9.9", card.getStringIP());
 			Assert.Equal("255.0.0.0", card.getStringSubnetMask());
-			Assert.Equal("10.0.0.1", card.getStringGateaway());
+			Assert.Equal("10.0.0.1", card.getStringGateway());
 			Assert.Equal("1.02  ", card.getStringFirmwareVersion());
 			Assert.Equal("Ready for Setup", setup.getStatusString(card));
 			Assert.Equal("Out of Subnet", setup.getStatusString(setup.getCard(1)));
@@ -134,7 +134,7 @@ public class FensaVanTests
 
 	static bool[] Buttons(SearchForm form)
 	{
-		return new bool[] { Control(form, "editButton").Enabled, Control(form, "Modifybutton").Enabled, Control(form, "testButton").Enabled };
+		return new bool[] { Control(form, "editButton").Enabled, Control(form, "modifyButton").Enabled, Control(form, "testButton").Enabled };
 	}
 
 	static Control Control(Form form, string name)

@@ -52,12 +52,10 @@ namespace FensaVan
         /// </summary>
         public byte getOptionByte(int i)
         {
-            byte ret;
             fixed (byte* ptr = m_sicpParameters.option)
             {
-                ret = ptr[i];
+                return ptr[i];
             }
-            return ret;
         }
 
         /// <summary>
@@ -117,14 +115,14 @@ namespace FensaVan
         public string getStringIP()
         {
             string strreturn = "";
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.IP)
                 {
-                    strreturn += (ptr[i]).ToString();
+                    strreturn += ptr[i].ToString();
                 }
 
-                if (i < 3)
+                if (i < CRemoteNICSetup.IPV4_LENGTH - 1)
                     strreturn += ".";
             }
             return strreturn;
@@ -135,11 +133,8 @@ namespace FensaVan
         {
             // IPAddress.Parse throws on bad text, and an IPv6 string yields 16 bytes of which only
             // the first 4 are copied.
-            IPAddress address;
-            byte[] bytes;
-            address = IPAddress.Parse(str);
-            bytes = address.GetAddressBytes();
-            for (int i = 0; i < 4; i++)
+            byte[] bytes = IPAddress.Parse(str).GetAddressBytes();
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.IP)
                 {
@@ -160,8 +155,7 @@ namespace FensaVan
             {
                 fixed (byte* ptr = m_sicpParameters.MAC)
                 {
-                    byte ret = ptr[i];
-                    strreturn += ret.ToString("X2");
+                    strreturn += ptr[i].ToString("X2");
                 }
 
                 if (i < 5)
@@ -173,13 +167,13 @@ namespace FensaVan
         public string getStringSubnetMask()
         {
             string strreturn = "";
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.SM)
                 {
                     strreturn += ptr[i].ToString();
                 }
-                if (i < 3)
+                if (i < CRemoteNICSetup.IPV4_LENGTH - 1)
                     strreturn += ".";
             }
             return strreturn;
@@ -188,11 +182,8 @@ namespace FensaVan
         // no error checking.  use only valid strings! no error checking.
         public void setStringSubnetMask(string str)
         {
-            IPAddress address;
-            byte[] bytes;
-            address = IPAddress.Parse(str);
-            bytes = address.GetAddressBytes();
-            for (int i = 0; i < 4; i++)
+            byte[] bytes = IPAddress.Parse(str).GetAddressBytes();
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.SM)
                 {
@@ -201,29 +192,26 @@ namespace FensaVan
             }
         }
 
-        public string getStringGateaway()
+        public string getStringGateway()
         {
             string strreturn = "";
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.GW)
                 {
                     strreturn += ptr[i].ToString();
                 }
-                if (i < 3)
+                if (i < CRemoteNICSetup.IPV4_LENGTH - 1)
                     strreturn += ".";
             }
             return strreturn;
         }
 
         // no error checking.  use only valid strings! no error checking.
-        public void setStringGateaway(string str)
+        public void setStringGateway(string str)
         {
-            IPAddress address;
-            byte[] bytes;
-            address = IPAddress.Parse(str);
-            bytes = address.GetAddressBytes();
-            for (int i = 0; i < 4; i++)
+            byte[] bytes = IPAddress.Parse(str).GetAddressBytes();
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.GW)
                 {
@@ -235,13 +223,13 @@ namespace FensaVan
         public string getStringDNS()
         {
             string strreturn = "";
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.DS)
                 {
                     strreturn += ptr[i].ToString();
                 }
-                if (i < 3)
+                if (i < CRemoteNICSetup.IPV4_LENGTH - 1)
                     strreturn += ".";
             }
             return strreturn;
@@ -250,11 +238,8 @@ namespace FensaVan
         // no error checking.  use only valid strings! no error checking.
         public void setStringDNS(string str)
         {
-            IPAddress address;
-            byte[] bytes;
-            address = IPAddress.Parse(str);
-            bytes = address.GetAddressBytes();
-            for (int i = 0; i < 4; i++)
+            byte[] bytes = IPAddress.Parse(str).GetAddressBytes();
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.DS)
                 {
@@ -282,17 +267,15 @@ namespace FensaVan
 
         public ushort getClassID()
         {
-            ushort val8;
-            val8 = m_sicpParameters.ClassID;
-            endian_swap(ref val8);
-            return val8;
+            ushort val = m_sicpParameters.ClassID;
+            endian_swap(ref val);
+            return val;
         }
         public ushort getDevice()
         {
-            ushort val8;
-            val8 = m_sicpParameters.Device;
-            endian_swap(ref val8);
-            return val8;
+            ushort val = m_sicpParameters.Device;
+            endian_swap(ref val);
+            return val;
         }
         /// <summary>
         /// Each of the 16 name bytes becomes one char, so trailing zero padding stays in the string
@@ -317,16 +300,12 @@ namespace FensaVan
         /// </summary>
         public void setDeviceName(string str)
         {
-            ASCIIEncoding ascii = new ASCIIEncoding();
-            byte[] bytes;
-            bytes = ascii.GetBytes(str);
-            int nCount;
-            nCount = bytes.Length;
+            byte[] bytes = new ASCIIEncoding().GetBytes(str);
             for (int i = 0; i < 16; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.Name)
                 {
-                    if (i < nCount)
+                    if (i < bytes.Length)
                     {
                         ptr[i] = bytes[i];
                     }
@@ -340,10 +319,9 @@ namespace FensaVan
 
         public ushort getSQN()
         {
-            ushort val8;
-            val8 = m_sicpParameters.SQN;
-            endian_swap(ref val8);
-            return val8;
+            ushort val = m_sicpParameters.SQN;
+            endian_swap(ref val);
+            return val;
         }
 
         /// <summary>
@@ -363,10 +341,9 @@ namespace FensaVan
         }
         public ushort getStatus()
         {
-            ushort val8;
-            val8 = m_sicpParameters.Status;
-            endian_swap(ref val8);
-            return val8;
+            ushort val = m_sicpParameters.Status;
+            endian_swap(ref val);
+            return val;
         }
 
         public void setStatus(ushort Status)
@@ -392,7 +369,7 @@ namespace FensaVan
         public bool getIP(ref List<byte> list)
         {
             list.Clear();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.IP)
                 {
@@ -411,10 +388,10 @@ namespace FensaVan
             if ((getStatus() & CRemoteNICSetup.DEVICE_STATUS_CONFIG_ENABLED) == 0)
                 return false;
 
-            if (list.Count < 4)
+            if (list.Count < CRemoteNICSetup.IPV4_LENGTH)
                 return false;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.IP)
                 {
@@ -427,7 +404,7 @@ namespace FensaVan
         public bool getSubnetMask(ref List<byte> list)
         {
             list.Clear();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.SM)
                 {
@@ -445,10 +422,10 @@ namespace FensaVan
             if ((getStatus() & CRemoteNICSetup.DEVICE_STATUS_CONFIG_ENABLED) == 0)
                 return false;
 
-            if (list.Count < 4)
+            if (list.Count < CRemoteNICSetup.IPV4_LENGTH)
                 return false;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.SM)
                 {
@@ -461,7 +438,7 @@ namespace FensaVan
         public bool getGateway(ref List<byte> list)
         {
             list.Clear();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.GW)
                 {
@@ -479,10 +456,10 @@ namespace FensaVan
             if ((getStatus() & CRemoteNICSetup.DEVICE_STATUS_CONFIG_ENABLED) == 0)
                 return false;
 
-            if (list.Count < 4)
+            if (list.Count < CRemoteNICSetup.IPV4_LENGTH)
                 return false;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.GW)
                 {
@@ -496,7 +473,7 @@ namespace FensaVan
         public bool getDNS(ref List<byte> list)
         {
             list.Clear();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.DS)
                 {
@@ -513,10 +490,10 @@ namespace FensaVan
             if ((getStatus() & CRemoteNICSetup.DEVICE_STATUS_CONFIG_ENABLED) == 0)
                 return false;
 
-            if (list.Count < 4)
+            if (list.Count < CRemoteNICSetup.IPV4_LENGTH)
                 return false;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < CRemoteNICSetup.IPV4_LENGTH; i++)
             {
                 fixed (byte* ptr = m_sicpParameters.DS)
                 {
@@ -551,8 +528,7 @@ namespace FensaVan
             string strver = getStringFirmwareVersion();
             try
             {
-                float fVer = Convert.ToSingle(strver);
-                return fVer;
+                return Convert.ToSingle(strver);
             }
             catch (Exception)
             {

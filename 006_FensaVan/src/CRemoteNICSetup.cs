@@ -104,11 +104,8 @@ namespace FensaVan
 						{
 							if(ip.Address.AddressFamily == AddressFamily.InterNetwork)
 							{
-								IPAddress localIP = ip.Address;   
-								IPAddress subnetMask = ip.IPv4Mask;
-
-								newInfo.localIPList.Add(localIP);
-								newInfo.localSubnetList.Add(subnetMask);
+								newInfo.localIPList.Add(ip.Address);
+								newInfo.localSubnetList.Add(ip.IPv4Mask);
 							}
 						}
 
@@ -117,8 +114,7 @@ namespace FensaVan
 						{  
 							if(g.Address != null)
 							{
-								IPAddress gateway = g.Address;
-								newInfo.localGatewayList.Add(gateway);
+								newInfo.localGatewayList.Add(g.Address);
 							}
 						}
 
@@ -256,16 +252,16 @@ namespace FensaVan
 					SicpAddress, SICP_PORT);
 
 				byte[] data = new byte[10] { 
-											   (byte)0x53, // 'S'
-											   (byte)0x52, // 'R'
-											   (byte)0x53, // 'S'
-											   (byte)0x00, 
-											   (byte)0x00, 
-											   (byte)0x01,
-											   (byte)0x00,
-											   (byte)0x04,
-											   (byte)0x00,
-											   (byte)0x01,
+											   0x53, // 'S'
+											   0x52, // 'R'
+											   0x53, // 'S'
+											   0x00, 
+											   0x00, 
+											   0x01,
+											   0x00,
+											   0x04,
+											   0x00,
+											   0x01,
 										   };
 				for (int i = 0; i < m_networkInfoList.Count; i++)
 				{
@@ -306,10 +302,10 @@ namespace FensaVan
                 {
                     // reset the password.
                     byte[] bt = { 
-					            (byte)0x01, 
-					            (byte)0x01,
-                                (byte)0x01,
-                                (byte)0xff,
+					            0x01, 
+					            0x01,
+                                0x01,
+                                0xff,
 					        };
                     for (int i = 0; i < bt.Length; i++)
                         card.setOptionByte(bt[i], i);
@@ -328,19 +324,16 @@ namespace FensaVan
 		}
 
 		/// <summary>
-		/// Sets the sequence to SET on the card, then reads the struct again, because getDataStruct
-		/// returns a copy taken before the change.
+		/// Sets the sequence to SET on the card, then sends the card's struct.
 		/// </summary>
-		public bool BroadcastCardForDCHP(CRemoteNIC card)
+		public bool BroadcastCardForDHCP(CRemoteNIC card)
 		{
 			try {
 				IPEndPoint endpoint = new IPEndPoint(
 					SicpAddress, SICP_PORT);
 				
-				SicpParameters prm = card.getDataStruct();
 				card.setSQN(SICP_SEQ_SET);
-				prm = card.getDataStruct();
-				byte[] buffer = ReadBytesFromStruct(prm);
+				byte[] buffer = ReadBytesFromStruct(card.getDataStruct());
 				m_socket.SendTo(buffer, buffer.Length, SocketFlags.None, endpoint);
 				return true;
 
@@ -355,7 +348,7 @@ namespace FensaVan
 		/// <summary>
 		/// Sends the card struct with sequence DHCP so the device starts DHCP.
 		/// </summary>
-		public bool StartDCHP(CRemoteNIC card)
+		public bool StartDHCP(CRemoteNIC card)
 		{
 			try {
 				IPEndPoint endpoint = new IPEndPoint(
@@ -385,7 +378,7 @@ namespace FensaVan
 			try 
 			{
 				IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, 0);
-				EndPoint remote = (EndPoint) endpoint;
+				EndPoint remote = endpoint;
 				byte[] buffer = new byte[1024];
 				bool bTimeOut = false;
 				
@@ -435,16 +428,16 @@ namespace FensaVan
 
 
         /// <summary>
-        /// use this to listen the boradcast.
+        /// use this to listen the broadcast.
         /// </summary>
 		public bool Listen(UpdateStatusDelegate updateFunc)
 		{
 			try 
 			{
-				CRemoteNIC Card=null;;
+				CRemoteNIC Card=null;
 
 				IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, 0);
-				EndPoint remote = (EndPoint) endpoint;
+				EndPoint remote = endpoint;
 				byte[] buffer = new byte[1024];
 				bool bTimeOut = false;
 				
@@ -506,7 +499,7 @@ namespace FensaVan
 		}
 
         /// <summary>
-        /// general function. change the type sturct into the byte array.
+        /// general function. change the type struct into the byte array.
         /// </summary>
 		public byte[] ReadBytesFromStruct(object obj)
 		{
@@ -726,22 +719,22 @@ namespace FensaVan
 			UInt32 local32 = 0, localSub32 = 0, card32 = 0, cardSub32 = 0;
 			for (int i = 0; i < nBytes; i++)
 			{
-				UInt32 tmp = (UInt32)(localAddr[nBytes - 1 - i]);
+				UInt32 tmp = localAddr[nBytes - 1 - i];
 				local32 = local32 | (tmp << i * 8);
 
-				tmp = (UInt32)(localSubnet[nBytes - 1 - i]);
+				tmp = localSubnet[nBytes - 1 - i];
 				localSub32 = localSub32 | (tmp << i * 8);
 
-				tmp = (UInt32)(cardAddr[nBytes - 1 - i]);
+				tmp = cardAddr[nBytes - 1 - i];
 				card32 = card32 | (tmp << i * 8);
 
-				tmp = (UInt32)(cardSubnet[nBytes - 1 - i]);
+				tmp = cardSubnet[nBytes - 1 - i];
 				cardSub32 = cardSub32 | (tmp << i * 8);
 			}
 
-			UInt32 UnionNet = local32 & localSub32, remoteAddr = card32 & cardSub32;
+			UInt32 localNet = local32 & localSub32, remoteNet = card32 & cardSub32;
 
-			return (UnionNet == remoteAddr);
+			return (localNet == remoteNet);
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace FensaVan
             this.timeout = new System.Windows.Forms.NumericUpDown();
             this.closeButton = new System.Windows.Forms.Button();
             this.maskedTextIP = new System.Windows.Forms.MaskedTextBox();
-            this.Modifybutton = new System.Windows.Forms.Button();
+            this.modifyButton = new System.Windows.Forms.Button();
             this.editButton = new System.Windows.Forms.Button();
             this.netInfo = new System.Windows.Forms.TextBox();
             this.myip1 = new MyIPControl.myip();
@@ -140,16 +140,16 @@ namespace FensaVan
             this.maskedTextIP.TabIndex = 12;
             this.maskedTextIP.Visible = false;
             // 
-            // Modifybutton
+            // modifyButton
             // 
-            this.Modifybutton.Location = new System.Drawing.Point(265, 28);
-            this.Modifybutton.Margin = new System.Windows.Forms.Padding(3, 2, 3, 2);
-            this.Modifybutton.Name = "Modifybutton";
-            this.Modifybutton.Size = new System.Drawing.Size(100, 28);
-            this.Modifybutton.TabIndex = 2;
-            this.Modifybutton.Text = "Modify";
-            this.Modifybutton.UseVisualStyleBackColor = true;
-            this.Modifybutton.Click += new System.EventHandler(this.startModifybutton_Click);
+            this.modifyButton.Location = new System.Drawing.Point(265, 28);
+            this.modifyButton.Margin = new System.Windows.Forms.Padding(3, 2, 3, 2);
+            this.modifyButton.Name = "modifyButton";
+            this.modifyButton.Size = new System.Drawing.Size(100, 28);
+            this.modifyButton.TabIndex = 2;
+            this.modifyButton.Text = "Modify";
+            this.modifyButton.UseVisualStyleBackColor = true;
+            this.modifyButton.Click += new System.EventHandler(this.modifyButton_Click);
             // 
             // editButton
             // 
@@ -238,7 +238,7 @@ namespace FensaVan
             this.Controls.Add(this.label3);
             this.Controls.Add(this.netInfo);
             this.Controls.Add(this.editButton);
-            this.Controls.Add(this.Modifybutton);
+            this.Controls.Add(this.modifyButton);
             this.Controls.Add(this.myip1);
             this.Controls.Add(this.maskedTextIP);
             this.Controls.Add(this.closeButton);
@@ -289,7 +289,7 @@ namespace FensaVan
         private Button closeButton;
         private MaskedTextBox maskedTextIP;
         private MyIPControl.myip myip1;
-        private Button Modifybutton;
+        private Button modifyButton;
         private Button editButton;
         private TextBox netInfo;
         private Label label3;
@@ -318,7 +318,7 @@ namespace FensaVan
             nicList.Columns.Add("Firmware #", 2 * w, HorizontalAlignment.Center);   // Firmware
 
             editButton.Enabled = false;
-            Modifybutton.Enabled = false;
+            modifyButton.Enabled = false;
             testButton.Enabled = false;
 
             if (m_setup == null)
@@ -352,7 +352,7 @@ namespace FensaVan
             m_toolTipModify = new ToolTip();
             m_toolTipModify.ShowAlways = true;
             m_toolTipModify.IsBalloon = true;
-            m_toolTipModify.SetToolTip(Modifybutton, "Modify Device Name and Login parameters");
+            m_toolTipModify.SetToolTip(modifyButton, "Modify Device Name and Login parameters");
 
             m_toolTipTest = new ToolTip();
             m_toolTipTest.ShowAlways = true;
@@ -365,7 +365,7 @@ namespace FensaVan
             // Search stays disabled until UpdateFields runs on the UI thread, so scans cannot
             // overlap. UpdateButtonsStatus enables Modify again after the list is rebuilt.
             searchButton.Enabled = false;
-            Modifybutton.Enabled = false;
+            modifyButton.Enabled = false;
             // Maximum is read again on every search because the user may have changed the timeout
             // since the last one.
             progressBar1.Maximum = (int)timeout.Value;
@@ -387,10 +387,9 @@ namespace FensaVan
 
         private void StartWorkThread()
         {
-            Thread thread;
             // Thread is not marked as background, so the process stays alive until Go returns,
             // even after the form closes.
-            thread = new Thread(WorkFunc);
+            Thread thread = new Thread(WorkFunc);
             thread.Start(this);
         }
 
@@ -418,10 +417,7 @@ namespace FensaVan
             m_setup.Broadcast();
             m_setup.Listen(UpdateStatus);
 
-            int ret = 0;
-
-            ret = -1;
-            object[] parms = { ret, EventArgs.Empty };
+            object[] parms = { -1, EventArgs.Empty };
 
             // BeginInvoke throws if the window handle does not exist, so the results are dropped
             // if the form has no handle when the scan ends, or loses it while they are queued.
@@ -441,10 +437,7 @@ namespace FensaVan
 
         public void UpdateStatus(int nProgress)
         {
-            int n = 0;
-            n = nProgress;
-
-            object[] parms = { n, EventArgs.Empty };
+            object[] parms = { nProgress, EventArgs.Empty };
             if (this.IsHandleCreated)
             {
                 try
@@ -483,8 +476,6 @@ namespace FensaVan
 
         public void UpdateFields(object o, EventArgs e)
         {
-            int n = 0;
-            n = (int)o;
             PopulateList();
 
             searchButton.Enabled = true;
@@ -503,9 +494,8 @@ namespace FensaVan
             string[] str = new string[8];
             nicList.Items.Clear();
 
-            int cnt = 0;
             int indexToSelect = -1;
-            bool bFirstConnected = false;
+            bool bFirstReady = false;
             
             // One item is added per card, in card order, so a list index equals a card index. The
             // handlers depend on this when they call getCard(SelectedIndices[0]).
@@ -513,41 +503,37 @@ namespace FensaVan
             {
                 CRemoteNIC card = m_setup.getCard(j);
 
-                card.getDevice();
-
-                str[0] = card.getDeviceName().ToString();
+                str[0] = card.getDeviceName();
                 str[1] = card.getSN().ToString();
                 str[2] = card.getStringMAC();
-                str[3] = card.getStringIP().ToString();
+                str[3] = card.getStringIP();
                 str[4] = card.getStringSubnetMask();
-                str[5] = card.getStringGateaway();
+                str[5] = card.getStringGateway();
                 UInt16 status = card.getStatus();
                 str[6] = m_setup.getStatusString( card );
                 str[7] = card.getStringFirmwareVersion();
 
                 ListViewItem lvi = new ListViewItem(str);
-                // Only the first card with status 2 is selected. Selecting it raises
+                // Only the first card ready for setup is selected. Selecting it raises
                 // SelectedIndexChanged, which updates the buttons.
-                if (status == 2)
+                if (status == CRemoteNICSetup.DEVICE_STATUS_CONFIG_ENABLED)
                 {	
                     lvi.BackColor = Color.FromArgb(220, 238, 220);
                     if (m_boldFont == null)
                         m_boldFont = new Font(nicList.Font, FontStyle.Bold);
                     lvi.Font = m_boldFont;
                     
-                    if (!bFirstConnected)
+                    if (!bFirstReady)
                     {
-                        bFirstConnected = true;
-                        indexToSelect = cnt;
+                        bFirstReady = true;
+                        indexToSelect = j;
                     }
                 }
                 
                 nicList.Items.Add(lvi);
-
-                cnt++;
             }
 
-            // When no card has status 2, nothing is selected, and UpdateFields leaves all three
+            // When no card is ready for setup, nothing is selected, and UpdateFields leaves all three
             // buttons disabled.
             if (indexToSelect >= 0)
             {
@@ -607,7 +593,7 @@ namespace FensaVan
            
         }
 
-        private void startModifybutton_Click(object sender, EventArgs e)
+        private void modifyButton_Click(object sender, EventArgs e)
         {
             if (nicList.SelectedItems.Count == 0)
             {
@@ -661,8 +647,8 @@ namespace FensaVan
         }
 
         /// <summary>
-        /// Setup is enabled only for a card with status 2. Modify and Test are enabled only for
-        /// status 0. With no selection, all three are disabled.
+        /// Setup is enabled only for a card ready for setup (status 2). Modify and Test are enabled
+        /// only for an available one (status 0). With no selection, all three are disabled.
         /// </summary>
         private void UpdateButtonsStatus()
         {
@@ -673,7 +659,7 @@ namespace FensaVan
             if (cnt == 0)
             {
                 editButton.Enabled = false;
-                Modifybutton.Enabled = false;
+                modifyButton.Enabled = false;
                 testButton.Enabled = false;
                 return;
             }
@@ -682,11 +668,9 @@ namespace FensaVan
 
             if (indexToCheck >= 0)
             {
-                editButton.Enabled = true;
-
                 CRemoteNIC card = m_setup.getCard(indexToCheck);
                 
-                if (card != null && (card.getStatus() == 2))
+                if (card != null && (card.getStatus() == CRemoteNICSetup.DEVICE_STATUS_CONFIG_ENABLED))
                 {
                     editButton.Enabled = true;
                 }
@@ -695,14 +679,14 @@ namespace FensaVan
                     editButton.Enabled = false;
                 }
                 
-                 if (card == null || (card.getStatus() != 0))
+                 if (card == null || (card.getStatus() != CRemoteNICSetup.DEVICE_STATUS_AVAILABLE))
                 {
-                    Modifybutton.Enabled = false;
+                    modifyButton.Enabled = false;
                     testButton.Enabled = false;
                 }
                 else
                 {
-                    Modifybutton.Enabled = true;
+                    modifyButton.Enabled = true;
                     testButton.Enabled = true;
                 }                
             }

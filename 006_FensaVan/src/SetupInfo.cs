@@ -113,7 +113,7 @@ namespace FensaVan
         {
             ipText.Text = card.getStringIP();
             maskText.Text = card.getStringSubnetMask();
-            gatewayText.Text = card.getStringGateaway();
+            gatewayText.Text = card.getStringGateway();
             dnsText.Text = card.getStringDNS();
         }
 
@@ -126,7 +126,7 @@ namespace FensaVan
             foreach (MyIPControl.myip field in new MyIPControl.myip[] { ipText, maskText, gatewayText, dnsText })
             {
                 System.Net.IPAddress address;
-                if (field.Text.Trim().Split('.').Length != 4 || !System.Net.IPAddress.TryParse(field.Text.Trim(), out address))
+                if (field.Text.Trim().Split('.').Length != CRemoteNICSetup.IPV4_LENGTH || !System.Net.IPAddress.TryParse(field.Text.Trim(), out address))
                 {
                     MessageBox.Show("\"" + field.Text + "\" is not an IP address");
                     field.Focus();
@@ -135,7 +135,7 @@ namespace FensaVan
             }
             card.setStringIP(ipText.Text.Trim());
             card.setStringSubnetMask(maskText.Text.Trim());
-            card.setStringGateaway(gatewayText.Text.Trim());
+            card.setStringGateway(gatewayText.Text.Trim());
             card.setStringDNS(dnsText.Text.Trim());
             card.setSQN(CRemoteNICSetup.SICP_SEQ_SET);
             bool bReset = resetLogin.Checked;
@@ -145,7 +145,7 @@ namespace FensaVan
 
         private void OnDHCP(object sender, EventArgs e)
         {
-            SendAndTell(setup => setup.StartDCHP(card));
+            SendAndTell(setup => setup.StartDHCP(card));
         }
 
         /// <summary>
