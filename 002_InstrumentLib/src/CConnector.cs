@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using UGAUtilLib;
 using UtilLib;
 
@@ -83,12 +82,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bAvailable;
+					return this._bAvailable;
 				}
-				return flag;
 			}
 			set
 			{
@@ -103,12 +100,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bUnreachable;
+					return this._bUnreachable;
 				}
-				return flag;
 			}
 			set
 			{
@@ -127,12 +122,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bConnected;
+					return this._bConnected;
 				}
-				return flag;
 			}
 			set
 			{
@@ -147,12 +140,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bConnectedViaProxy;
+					return this._bConnectedViaProxy;
 				}
-				return flag;
 			}
 			set
 			{
@@ -167,12 +158,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bOccupied;
+					return this._bOccupied;
 				}
-				return flag;
 			}
 			set
 			{
@@ -187,12 +176,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bAccessDenied;
+					return this._bAccessDenied;
 				}
-				return flag;
 			}
 			set
 			{
@@ -207,12 +194,10 @@ namespace InstrumentLib
 		{
 			get
 			{
-				bool flag;
 				lock (this)
 				{
-					flag = this._bEnabled;
+					return this._bEnabled;
 				}
-				return flag;
 			}
 			set
 			{
