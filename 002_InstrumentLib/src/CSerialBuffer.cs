@@ -28,8 +28,7 @@ namespace InstrumentLib
         {
             string str = "";
             int i;
-            System.Collections.Generic.Queue<byte>.Enumerator enu;
-            enu = data.GetEnumerator();
+            System.Collections.Generic.Queue<byte>.Enumerator enu = data.GetEnumerator();
 
             // This loop only reads. The queue keeps its bytes, unlike ReadAvailable, which empties
             // it.
@@ -54,10 +53,7 @@ namespace InstrumentLib
 
         public int GetSize()
         {
-            int i = 0;
-
-            i = data.Count;
-            return i;
+            return data.Count;
         }
 
         public bool IsEmpty()

@@ -142,13 +142,13 @@ namespace InstrumentLib
                             }
                             int ModelSerialNumber = BitConverter.ToInt32(ModelBuf, 0);
                             string ModelSerialNumberStr = ModelSerialNumber.ToString();
-                            Int16 ie1 = Convert.ToInt16(strInfo[10]);
-                            Int16 ie2 = Convert.ToInt16(strInfo[11]);
-                            Int16 ie3 = Convert.ToInt16(strInfo[12]);
-                            Int16 ie4 = Convert.ToInt16(strInfo[13]);
+                            Int16 nHost1 = Convert.ToInt16(strInfo[10]);
+                            Int16 nHost2 = Convert.ToInt16(strInfo[11]);
+                            Int16 nHost3 = Convert.ToInt16(strInfo[12]);
+                            Int16 nHost4 = Convert.ToInt16(strInfo[13]);
                             string strVersion = strInfo.Substring(14, 6);
                             // All four octets at zero means no client holds the unit.
-                            if (ie1 == 0 && ie2 == 0 && ie3 == 0 && ie4 == 0)//if IP address setting is all zero,instr is avaliable
+                            if (nHost1 == 0 && nHost2 == 0 && nHost3 == 0 && nHost4 == 0)//if IP address setting is all zero,instr is avaliable
                             {
                                 retval = true;
                                 ID = id + ",S/N:" + ModelSerialNumberStr + ",V." + strVersion;
@@ -157,7 +157,7 @@ namespace InstrumentLib
                             else
                             {
                                 ID = id + ",S/N:" + ModelSerialNumberStr + ",V." + strVersion;
-                                status = "Occupied by:" + ie1.ToString() + "." + ie2.ToString() + "." + ie3.ToString() + "." + ie4.ToString();
+                                status = "Occupied by:" + nHost1.ToString() + "." + nHost2.ToString() + "." + nHost3.ToString() + "." + nHost4.ToString();
                                 m_connector.strStatus = status;
                                 name = id;
                                 // An occupied unit still counts as identified. bOccupied is what
@@ -932,8 +932,7 @@ namespace InstrumentLib
         /// </summary>
         public override bool SetEXTCM(int nValue)
         {
-            string v;
-            v = "ZPCR" + nValue.ToString();
+            string v = "ZPCR" + nValue.ToString();
             return HelperSetState(v);
         }
 
@@ -1422,15 +1421,14 @@ namespace InstrumentLib
             {
                 return false;
             }
-            bool exsting = false;
+            bool bRestoreIG = false;
             //Have to turn off IG before change filament file
             if (_IGState == ComponentState.ON)
             {
-                exsting = true;
+                bRestoreIG = true;
                 SetIGState(ComponentState.OFF);
                 DateTime oldTime = DateTime.Now;
-                TimeSpan elapsed=new TimeSpan();
-                elapsed = DateTime.Now - oldTime;
+                TimeSpan elapsed = DateTime.Now - oldTime;
                 // A busy wait of up to 15000 ms while the cached state reads ON. _IGState is
                 // written only by QueryIGState, so the wait ends early only if another caller
                 // refreshes it.
@@ -1443,7 +1441,7 @@ namespace InstrumentLib
             bool ret = HelperSetState(v);
             // The gauge is turned back on only if this call turned it off, and regardless of
             // whether the filament change succeeded.
-            if (exsting)//restore Ig to ON
+            if (bRestoreIG)//restore Ig to ON
             {
                 SetIGState(ComponentState.ON);
             }
@@ -2195,49 +2193,49 @@ namespace InstrumentLib
         /// <summary>
         /// The framed reply has the command name, one separator, the value, one more character, and
         /// then three decimal digits. Those digits are the sum of all preceding character codes mod
-        /// 256. For example, with a command of 4 characters and a reply of 12, valueLength is 12 -
+        /// 256. For example, with a command of 4 characters and a reply of 12, nDataLength is 12 -
         /// 5 - 4 = 3, read from index 5.
         /// </summary>
         private bool ValidateCheckSumInteger(string command, string response, out int nValue)
         {
-            int cl;
-            string t;
+            int nLength = command.Length;
+            string str;
 
-            if (response.Length < (cl = command.Length))
+            if (response.Length < nLength)
             {
                 nValue = 0;
                 return false;
             }
 
-            if ((command.CompareTo(response.Substring(0, cl))) != 0)
+            if ((command.CompareTo(response.Substring(0, nLength))) != 0)
             {
                 nValue = 0;
                 return false;
             }
 
-            int rl = response.Length;
-            string tt = response.Substring(rl - 3, 3);
+            int nTotalLength = response.Length;
+            string strCheckSum = response.Substring(nTotalLength - 3, 3);
             try
             {
-                int n = int.Parse(tt);
+                int nCheckSum = int.Parse(strCheckSum);
 
-                int Sum = 0;
-                t = response.Substring(0, rl - 3);
+                int nCheckSumVerify = 0;
+                str = response.Substring(0, nTotalLength - 3);
 
-                for (int i = 0; i < t.Length; i++)
+                for (int i = 0; i < str.Length; i++)
                 {
-                    Sum += t[i];
+                    nCheckSumVerify += str[i];
                 }
 
-                Sum %= 256;
-                if (Sum != n)
+                nCheckSumVerify %= 256;
+                if (nCheckSumVerify != nCheckSum)
                 {
                     nValue = 0;
                     return false;
                 }
 
-                int valueLength = rl - 5 - cl;
-                nValue = int.Parse(response.Substring(cl + 1, valueLength));
+                int nDataLength = nTotalLength - 5 - nLength;
+                nValue = int.Parse(response.Substring(nLength + 1, nDataLength));
             }
             catch (Exception ex)
             {
@@ -2250,39 +2248,39 @@ namespace InstrumentLib
 
         private bool ValidateCheckSumDouble(string command, string response, out double dValue)
         {
-            int cl;
-            string t;
+            int nLength = command.Length;
+            string str;
 
             // Unlike the integer version, there is no length check here. A reply shorter than the
             // command makes Substring throw outside the try block.
-            if ((command.CompareTo(response.Substring(0, cl = command.Length))) != 0)
+            if ((command.CompareTo(response.Substring(0, nLength))) != 0)
             {
                 dValue = 0.0;
                 return false;
             }
 
-            int rl = response.Length;
-            string tt = response.Substring(rl - 3, 3);
+            int nTotalLength = response.Length;
+            string strCheckSum = response.Substring(nTotalLength - 3, 3);
             try
             {
-                int n = int.Parse(tt);
+                int nCheckSum = int.Parse(strCheckSum);
 
-                int Sum = 0;
-                t = response.Substring(0, rl - 3);
-                for (int i = 0; i < t.Length; i++)
+                int nCheckSumVerify = 0;
+                str = response.Substring(0, nTotalLength - 3);
+                for (int i = 0; i < str.Length; i++)
                 {
-                    Sum += t[i];
+                    nCheckSumVerify += str[i];
                 }
 
-                Sum %= 256;
-                if (Sum != n)
+                nCheckSumVerify %= 256;
+                if (nCheckSumVerify != nCheckSum)
                 {
                     dValue = 0.0;
                     return false;
                 }
 
-                int valueLength = rl - 5 - cl;
-                dValue = double.Parse(response.Substring(cl + 1, valueLength));
+                int nDataLength = nTotalLength - 5 - nLength;
+                dValue = double.Parse(response.Substring(nLength + 1, nDataLength));
             }
             catch (Exception ex)
             {

@@ -125,16 +125,16 @@ namespace InstrumentLib
 
                             // Characters 10 to 13 are four numeric fields naming the current user
                             // of the unit. All zeros means the unit is free.
-                            Int16 nUse = Convert.ToInt16(strResponds[10]);
-                            Int16 nController = Convert.ToInt16(strResponds[11]);
-                            Int16 nRGA = Convert.ToInt16(strResponds[12]);
-                            Int16 nBristolRoot = Convert.ToInt16(strResponds[13]);
+                            Int16 nHost1 = Convert.ToInt16(strResponds[10]);
+                            Int16 nHost2 = Convert.ToInt16(strResponds[11]);
+                            Int16 nHost3 = Convert.ToInt16(strResponds[12]);
+                            Int16 nHost4 = Convert.ToInt16(strResponds[13]);
                             string strFW = strResponds.Substring(14, 6);
 
                             // Both branches return success with the same ID text. A busy unit
                             // additionally records "Used by:a.b.c.d" and marks the connector
                             // occupied, so Connect below refuses it.
-                            if (nUse == 0 && nController == 0 && nRGA == 0 && nBristolRoot == 0)
+                            if (nHost1 == 0 && nHost2 == 0 && nHost3 == 0 && nHost4 == 0)
                             {
                                 bRet = true;
                                 ID = strID + ",S/N:" + ssn + "," + "V." + strFW;
@@ -143,7 +143,7 @@ namespace InstrumentLib
                             else
                             {
                                 ID = strID + ",S/N:" + ssn + "," + "V." + strFW;
-                                status = "Used by:" + nUse.ToString() + "." + nController.ToString() + "." + nRGA.ToString() + "." + nBristolRoot.ToString();
+                                status = "Used by:" + nHost1.ToString() + "." + nHost2.ToString() + "." + nHost3.ToString() + "." + nHost4.ToString();
                                 m_connector.strStatus = status;
                                 name = strID;
                                 bRet = true;
@@ -280,8 +280,7 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool bRet = m_connector.Disconnect();
-            return bRet;
+            return m_connector.Disconnect();
         }
 
         /// <summary>
@@ -331,11 +330,11 @@ namespace InstrumentLib
 
             SetErrorLogFileName(filename);
             bErrorLogging = CGlobalSettings.Instance.bErrorLogging;
-            ((UGAUtilLib.CLogger)this._errorLogger).bLogging = bErrorLogging;
+            this._errorLogger.bLogging = bErrorLogging;
             // The header is buffered before the file name is assigned. It is written to the file
             // when the buffer is flushed.
             this._errorLogger.WriteHeaderToBuffer(strInfo);
-            ((UGAUtilLib.CLogger)this._errorLogger).FileName = filename;
+            this._errorLogger.FileName = filename;
             m_connector.errorLogger = this._errorLogger;
 
             // Connection and mode timers start at the same instant.
@@ -350,7 +349,7 @@ namespace InstrumentLib
         public override void CleanConnection()
         {
             this._errorLogger.FlushBuffer();
-            ((UGAUtilLib.CLogger)this._errorLogger).Close();
+            this._errorLogger.Close();
         }
 
         #region UGA Instrument Command Interface
@@ -524,7 +523,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
 
@@ -568,7 +567,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
 
@@ -612,7 +611,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
 
@@ -657,7 +656,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -697,7 +696,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -734,7 +733,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -772,7 +771,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -810,7 +809,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -848,7 +847,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -886,7 +885,7 @@ namespace InstrumentLib
                 }
                 else
                 {
-                    fValue = (double)double.Parse(strRes);
+                    fValue = double.Parse(strRes);
                     bParsed = true;
                 }
             }
@@ -1426,17 +1425,16 @@ namespace InstrumentLib
             }
 
             //Save current high voltage state
-            bool deGass = false;
+            bool bRestoreIG = false;
              
             // The filament is switched with the gauge off. A gauge cached as ON is switched off
             // first and turned back on after the switch, even if the switch fails.
             if (this._IGState == ComponentState.ON)
             {
-                deGass = true;
+                bRestoreIG = true;
                 SetIGState(ComponentState.OFF);
                 DateTime oldTime = DateTime.Now;
-                TimeSpan elapsetime;
-                elapsetime = DateTime.Now - oldTime;
+                TimeSpan elapsetime = DateTime.Now - oldTime;
 
                 // Busy-waits up to 15000 ms on the cached _IGState, not on a fresh query. It
                 // leaves as soon as that field is no longer ON.
@@ -1450,15 +1448,15 @@ namespace InstrumentLib
             }
 
             string command = @"ZPFL" + nVal.ToString();
-            bool bret = HelperSetState(command);
+            bool bRet = HelperSetState(command);
 
-            if(deGass)
+            if(bRestoreIG)
             {
                 SetIGState(ComponentState.ON);
             }
 
 
-            return bret;
+            return bRet;
         }
 
         public override bool QueryRGAState(out ComponentState state)
@@ -2085,7 +2083,7 @@ namespace InstrumentLib
                     bReconnected = Connect();
                     if (bReconnected)
                     {
-                        if (_errorLogger != null && ((UGAUtilLib.CLogger)_errorLogger).bLogging)
+                        if (_errorLogger != null && _errorLogger.bLogging)
                         {
                             _errorLogger.WriteAndFlush("Reconnected successfully");
                         }
@@ -2097,7 +2095,7 @@ namespace InstrumentLib
 
             if (!bReconnected)
             {
-                if (_errorLogger != null && ((UGAUtilLib.CLogger)_errorLogger).bLogging)
+                if (_errorLogger != null && _errorLogger.bLogging)
                 {
                     _errorLogger.WriteAndFlush("Cannot recover from errors, disconnecting ...");
                 }
@@ -2177,8 +2175,7 @@ namespace InstrumentLib
             }
 
             string strRes;
-            bool bRet;
-            bRet = m_connector.Query(command, out strRes);
+            bool bRet = m_connector.Query(command, out strRes);
             if (bRet == true)
             {
                 try
@@ -2257,7 +2254,7 @@ namespace InstrumentLib
                 string str = response.Substring(0, nTotalLength - 3);
                 for (int i = 0; i < str.Length; i++)
                 {
-                    nCheckSumVerify += (int)(str[i]);
+                    nCheckSumVerify += str[i];
                 }
                 nCheckSumVerify = nCheckSumVerify % 256;
 
@@ -2301,7 +2298,7 @@ namespace InstrumentLib
                 string str = response.Substring(0, nTotalLength - 3);
                 for (int i = 0; i < str.Length; i++)
                 {
-                    nCheckSumVerify += (int)(str[i]);
+                    nCheckSumVerify += str[i];
                 }
                 nCheckSumVerify = nCheckSumVerify % 256;
 

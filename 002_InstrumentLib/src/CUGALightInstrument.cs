@@ -55,7 +55,7 @@ namespace InstrumentLib
                 int nTimeOutMili = 500;
                 bool bConnect = m_connector.RequestInfo(ref strInfo, nTimeOutMili);
                 bool bContinue = false;
-                string mySerialNum = "";
+                string strModelName = "";
                 count = 0;
                 // Runs at most two passes. bContinue becomes true only when a reply starting with
                 // "UGA" is found. strInfo is fetched only once, before the loop, so the second
@@ -88,7 +88,7 @@ namespace InstrumentLib
                             {
                                 // NUL padding in the fixed 6-char model field is dropped, so a
                                 // short model name carries no trailing zeros.
-                                if (modelName[k] != '\0') mySerialNum += modelName[k];
+                                if (modelName[k] != '\0') strModelName += modelName[k];
                             }
 
                             //exit loop if found correct model name
@@ -108,26 +108,26 @@ namespace InstrumentLib
                             }
                             int nSerialNum = BitConverter.ToInt32(SerialNum, 0);
                             string strSerialNum = nSerialNum.ToString();
-                            int occupied = Convert.ToInt16(strInfo[10]);
-                            int send1 = Convert.ToInt16(strInfo[11]);
-                            int send2 = Convert.ToInt16(strInfo[12]);
-                            int send3 = Convert.ToInt16(strInfo[13]);
+                            int nHost1 = Convert.ToInt16(strInfo[10]);
+                            int nHost2 = Convert.ToInt16(strInfo[11]);
+                            int nHost3 = Convert.ToInt16(strInfo[12]);
+                            int nHost4 = Convert.ToInt16(strInfo[13]);
                             string strFirmwareVersion = strInfo.Substring(14,6);
                             // Four zero bytes mean no one holds the unit. Otherwise they are shown
                             // dotted, as "Occupied by:a.b.c.d", and the unit is marked occupied,
                             // but the probe still counts as success.
-                            if (occupied == 0 && send1 == 0 && send2 == 0 && send3 == 0)
+                            if (nHost1 == 0 && nHost2 == 0 && nHost3 == 0 && nHost4 == 0)
                             {
                                 bSuccess = true;
-                                ID = mySerialNum + ",S/N:" + strSerialNum + ",V." + strFirmwareVersion;
-                                this.name = mySerialNum;
+                                ID = strModelName + ",S/N:" + strSerialNum + ",V." + strFirmwareVersion;
+                                this.name = strModelName;
                             }
                             else  //instrument is occupied 
                             {
-                                ID = mySerialNum + ",S/N:" + strSerialNum + ",V." + strFirmwareVersion;
-                                this.status = "Occupied by:" + occupied.ToString() + "." + send1.ToString() + "." + send2.ToString() + "." + send3.ToString() ;
+                                ID = strModelName + ",S/N:" + strSerialNum + ",V." + strFirmwareVersion;
+                                this.status = "Occupied by:" + nHost1.ToString() + "." + nHost2.ToString() + "." + nHost3.ToString() + "." + nHost4.ToString() ;
                                 m_connector.strStatus = this.status;
-                                this.name = mySerialNum;
+                                this.name = strModelName;
                                 bSuccess = true;
                                 m_connector.bOccupied = true;
                             }
@@ -911,10 +911,10 @@ namespace InstrumentLib
 
             // The gauge is turned off before the filament is switched, then turned back on
             // afterwards if it was on before.
-            bool bResumeIG = false;
+            bool bRestoreIG = false;
             if (this._IGState == ComponentState.ON)
             {
-                bResumeIG = true;
+                bRestoreIG = true;
                 this.SetIGState(ComponentState.OFF);
 
                 //wait until ig is actually off
@@ -931,7 +931,7 @@ namespace InstrumentLib
 
             string cmdString = "ZPFL" + nTemp.ToString();
             bool bOK = this.HelperSetState(cmdString);
-            if (bResumeIG)
+            if (bRestoreIG)
             {
                 this.SetIGState(ComponentState.ON);
             }
@@ -1294,31 +1294,31 @@ namespace InstrumentLib
         public override bool QueryPressureUnits(out string str)
         {
             str = "";
-            int valueIng = 0;
-            if (!this.HelperQueryInteger("ZPPU?", out valueIng))
+            int nValue = 0;
+            if (!this.HelperQueryInteger("ZPPU?", out nValue))
             {
                 return false;
             }
             // Indexes outside the table are rejected instead of throwing.
-            if (valueIng < 0 || valueIng >= PressureUnitTable.Length) return false;
-            str = PressureUnitTable[valueIng];
+            if (nValue < 0 || nValue >= PressureUnitTable.Length) return false;
+            str = PressureUnitTable[nValue];
             this.PressureUnits = str;
             return true;
         }
 
         public override bool SetPressureUnits(string str)
         {
-            int intg = 0;
+            int nIndex = 0;
             // An unknown unit string falls back to index 0.
             for (int i = 0; i < PressureUnitTable.Length; i++)
             {
                 if (str == PressureUnitTable[i])
                 {
-                    intg = i;
+                    nIndex = i;
                     break;
                 }
             }
-            return this.HelperSetState("ZPPU" + intg);
+            return this.HelperSetState("ZPPU" + nIndex);
         }
 
         public override bool QuerySerialNumber(out string str)
@@ -1561,7 +1561,7 @@ namespace InstrumentLib
                 string msgString = response.Substring(0, responseLength - 3);
                 for (int k = 0; k < msgString.Length; k++)
                 {
-                    checksumActual += (int)msgString[k];
+                    checksumActual += msgString[k];
                 }
                 // Only the low byte of the character sum is compared. For example, a sum of 700
                 // gives 700 % 256 = 188, which must match the three trailing digits "188".
@@ -1612,7 +1612,7 @@ namespace InstrumentLib
                 string msgString = response.Substring(0, responseLength - 3);
                 for (int k = 0; k < msgString.Length; k++)
                 {
-                    checksumActual += (int)msgString[k];
+                    checksumActual += msgString[k];
                 }
                 checksumActual = checksumActual % 256;
                 if (checksumActual != checksumValue)

@@ -113,7 +113,7 @@ namespace InstrumentLib
             int tried = 0;
 
             //try to check if the instrument is occupied by other PC
-            string sIP = "";
+            string sName = "";
             if (m_connector.GetConnectorType() == ConnectorType.ETHERNET)
             {
                 // The occupied flag is cleared before each probe, so a stale result from an
@@ -147,7 +147,7 @@ namespace InstrumentLib
                                 // NUL padding characters are dropped, so a name like "UGA"
                                 // followed by three NULs becomes "UGA".
                                 if (sHold[i] != 0)
-                                    sIP += sHold[i];
+                                    sName += sHold[i];
                             }
                             bDone = true;
 
@@ -165,30 +165,30 @@ namespace InstrumentLib
                                 Array.Reverse(byteArray);
 
                             int serialNumber = BitConverter.ToInt32(byteArray, 0);
-                            string sXpbSerial = serialNumber.ToString();
-                            int nMasterID = Convert.ToInt16(sInfo[10]);
-                            int nSlaveID = Convert.ToInt16(sInfo[11]);
-                            int nXpbMasterID = Convert.ToInt16(sInfo[12]);
-                            int nXpbSlaveID = Convert.ToInt16(sInfo[13]);
+                            string sSerial = serialNumber.ToString();
+                            int nHost1 = Convert.ToInt16(sInfo[10]);
+                            int nHost2 = Convert.ToInt16(sInfo[11]);
+                            int nHost3 = Convert.ToInt16(sInfo[12]);
+                            int nHost4 = Convert.ToInt16(sInfo[13]);
                             string sVersion = sInfo.Substring(14, 6);
                             // All four holder IDs at zero means no other computer holds the
                             // instrument. Any non-zero ID marks the connector occupied and records
                             // "Occupied by:a.b.c.d" as the status.
-                            if (nMasterID == 0 &&
-                                nSlaveID == 0 &&
-                                nXpbMasterID == 0 &&
-                                nXpbSlaveID == 0)
+                            if (nHost1 == 0 &&
+                                nHost2 == 0 &&
+                                nHost3 == 0 &&
+                                nHost4 == 0)
                             {
                                 bSuccess = true;
-                                ID = sIP + ",S/N:" + sXpbSerial + ",V." + sVersion;
-                                name = sIP;
+                                ID = sName + ",S/N:" + sSerial + ",V." + sVersion;
+                                name = sName;
                             }
                             else
                             {
-                                ID = sIP + ",S/N:" + sXpbSerial + ",V." + sVersion;
-                                status = "Occupied by:" + nMasterID.ToString() + "." + nSlaveID.ToString() + "." + nXpbMasterID.ToString() + "." + nXpbSlaveID.ToString();
+                                ID = sName + ",S/N:" + sSerial + ",V." + sVersion;
+                                status = "Occupied by:" + nHost1.ToString() + "." + nHost2.ToString() + "." + nHost3.ToString() + "." + nHost4.ToString();
                                 m_connector.strStatus = status;
-                                name = sIP;
+                                name = sName;
                                 bSuccess = true;
 
                                 m_connector.bOccupied = true;
@@ -380,11 +380,11 @@ namespace InstrumentLib
 
             //open the error log file
             bErrorLogging = CGlobalSettings.Instance.bErrorLogging;
-            ((CLogger)_errorLogger).bLogging = bErrorLogging;
+            _errorLogger.bLogging = bErrorLogging;
             // The instrument info header is buffered before the file name is set, so it becomes
             // the first entry in the log.
             _errorLogger.WriteHeaderToBuffer(strInfo);
-            ((CLogger)_errorLogger).FileName = strErrLogFile;
+            _errorLogger.FileName = strErrLogFile;
 
             // The connector writes its own failures into the same error log as this instrument.
             m_connector.errorLogger = _errorLogger;//the connector have to support the failure log
@@ -407,7 +407,7 @@ namespace InstrumentLib
             _errorLogger.FlushBuffer();
 
 			//Close the logFile
-			((CLogger)_errorLogger).Close();
+			_errorLogger.Close();
 		}//end of Clean Connection
         
 
@@ -1952,12 +1952,12 @@ namespace InstrumentLib
             }
 
             string str;
-            bool bSucess = m_connector.Query("ZCCS?", out str);
+            bool bSuccess = m_connector.Query("ZCCS?", out str);
 
             bValue = false;
             try
             {
-                if (bSucess == true)
+                if (bSuccess == true)
                 {
                     // A single-character reply is a bare 0 or 1, meaning checksums are off. A
                     // longer reply is checksummed and validated with the "ZCCS" prefix.
@@ -1979,10 +1979,10 @@ namespace InstrumentLib
             catch (System.Exception)
             {
                 bValue = false;
-                bSucess = false;
+                bSuccess = false;
             }
 
-            return bSucess;
+            return bSuccess;
         }
 
         /// <summary>
@@ -2604,7 +2604,7 @@ namespace InstrumentLib
                 if (bSuccess == true)
                 {
                     // The log is written only when a logger exists and logging is on.
-                    if (_errorLogger != null && ((CLogger)_errorLogger).bLogging == true)
+                    if (_errorLogger != null && _errorLogger.bLogging == true)
                     {
                         _errorLogger.WriteAndFlush("Reconnected successfully");
                     }
@@ -2614,7 +2614,7 @@ namespace InstrumentLib
 
             if (bSuccess == false)
             {
-                if (_errorLogger != null && ((CLogger)_errorLogger).bLogging == true)
+                if (_errorLogger != null && _errorLogger.bLogging == true)
                 {
                     _errorLogger.WriteAndFlush("Cannot recover from errors, disconnecting ...");
                 }

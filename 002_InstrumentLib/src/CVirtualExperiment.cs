@@ -227,7 +227,7 @@ namespace InstrumentLib
 			// Ticks are 100 ns, so multiplying by 1e-7 gives seconds; a 500 ms gap yields nSec =
 			// 0.5.
 			long tk = now.Ticks - currentTime.Ticks;
-			double nSec = (double) (tk*0.0000001);
+			double nSec = tk*0.0000001;
 			// The reference time is moved forward every call, so each step applies only the new
 			// interval and the exponentials compose into one continuous curve.
 			currentTime = now;
