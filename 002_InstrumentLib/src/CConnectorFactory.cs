@@ -8,23 +8,19 @@ namespace InstrumentLib
         /// </summary>
         public static CTelnetConnector CreateTelnetConnector(ConnectorType nType, string strName)
         {
-            CTelnetConnector connector = null;
             switch (nType)
             {
                 case ConnectorType.ETHERNET:
                 case ConnectorType.Telnet_MNS:
                     if (strName.Length == 0)
                     {
-                        connector = new CTelnetConnector();
-                        return connector;
+                        return new CTelnetConnector();
                     }
-                    connector = new CProxyUGATelnetConnector();
-                    break;
+                    return new CProxyUGATelnetConnector();
 
                 default:
-                    return connector;
+                    return null;
             }
-            return connector;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace InstrumentLib
 
 		public CDummyConnector()
 		{
-			base.strStatus = "Unknown";
+			strStatus = "Unknown";
 		}
 
 		public override ConnectorType GetConnectorType()
@@ -24,26 +24,26 @@ namespace InstrumentLib
 		public override bool Connect()
 		{
 			// The instrument is built once from eInstrumentType and kept for later connects.
-			if (base.instrument == null)
+			if (instrument == null)
 			{
-				base.instrument = CInstrumentFactory.CreateInstrument(this.eInstrumentType);
+				instrument = CInstrumentFactory.CreateInstrument(this.eInstrumentType);
 			}
 			// An instrument type with no factory case yields null, and connecting fails without
 			// touching the status.
-			if (base.instrument == null)
+			if (instrument == null)
 			{
 				return false;
 			}
-			base.strStatus = "Connected";
-			base.bConnected = true;
-			base.instrument.InitConnection();
+			strStatus = "Connected";
+			bConnected = true;
+			instrument.InitConnection();
 			return true;
 		}
 
 		public override bool Disconnect()
 		{
-			base.strStatus = "Disconnected";
-			base.bConnected = false;
+			strStatus = "Disconnected";
+			bConnected = false;
 			return true;
 		}
 	}

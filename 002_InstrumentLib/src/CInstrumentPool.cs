@@ -146,7 +146,6 @@ namespace InstrumentLib
             int iPortNo;
 
             ListPort.Clear();
-            WinApiLib.WinCall.OSVERSIONINFO osInfo = new WinApiLib.WinCall.OSVERSIONINFO();
             foreach (string strPort in SerialPort.GetPortNames())
             {
                 // Only names of the form COM followed by a number are kept. Anything else is
@@ -244,7 +243,6 @@ namespace InstrumentLib
             if (count < 1)
                 return;
 
-            int count1 = 0;
             foreach (CConnector conn in m_ConnectorList)
             {
                 // A connector with no instrument is probed only if its device answers. Otherwise
@@ -287,7 +285,6 @@ namespace InstrumentLib
                             conn.instrument = null;
                     }
                 }
-                count1++;
             }
         }
 
@@ -318,7 +315,7 @@ namespace InstrumentLib
             EnumerateSerialPorts(ListPort);
             int count = ListPort.Count;
             bool bFound;
-            CConnector connector = null;
+            CSerialConnector connector = null;
             int nBaudRate;
             // BaudType 0 selects 28800 baud and any other value selects 38400.
             if ( BaudType == 0 ) // low speed
@@ -368,7 +365,7 @@ namespace InstrumentLib
                 {
                     connector = new CSerialConnector();
 
-                    ((CSerialConnector)connector).BaudRate = nBaudRate;
+                    connector.BaudRate = nBaudRate;
                     connector.bAvailable = false;
                     connector.bConnected = false;
                     m_ConnectorList.Add(connector);
@@ -409,7 +406,7 @@ namespace InstrumentLib
             RemoveInternetConnectors();
             bool bFound;
             String devName;
-            CConnector connector;
+            CTelnetUGAConnector connector;
 
             foreach (CLoginInfo loginInfo in addressList)
             {
@@ -434,9 +431,9 @@ namespace InstrumentLib
                     connector.instrument = null;
                     connector.bAvailable = false;
                     connector.bConnected = false;
-                    ((CTelnetUGAConnector)connector).Username = loginInfo.UserName;
-                    ((CTelnetUGAConnector)connector).Passwd = loginInfo.Password;
-                    ((CTelnetUGAConnector)connector).PortNumber = 818;
+                    connector.Username = loginInfo.UserName;
+                    connector.Passwd = loginInfo.Password;
+                    connector.PortNumber = 818;
                     m_ConnectorList.Add(connector);
                     connector.deviceName = devName;
                 }

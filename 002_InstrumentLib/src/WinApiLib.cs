@@ -3,16 +3,6 @@ using System.Diagnostics;
 
 namespace WinApiLib
 {
-	public class WinCall
-	{
-		/// <summary>
-		/// Holds the Windows version; the pool creates one but reads no field of it.
-		/// </summary>
-		public struct OSVERSIONINFO
-		{
-		}
-	}
-
 	public class DebugHelper
 	{
 		/// <summary>
