@@ -24,7 +24,7 @@ namespace InstrumentLib
 			this.m_telnet = new CTelnet();
 			this.rwLock = new ReaderWriterLock();
 			this.m_bufBytes = new byte[4];
-			base.strStatus = "Unknown";
+			strStatus = "Unknown";
 		}
 
 		public override bool Connect()
@@ -44,20 +44,19 @@ namespace InstrumentLib
 				if (result && this.m_telnet.bFirstTime)
 				{
 					result = this.Login();
-					this.m_telnet.errorLogger = base.errorLogger;
+					this.m_telnet.errorLogger = errorLogger;
 				}
 			}
 			catch (Exception)
 			{
-				result = false;
-				return result;
+				return false;
 			}
 			if (!result)
 			{
-				base.bOccupied = true;
+				bOccupied = true;
 				// Unlike the direct link, every failed connect reports "Not able to access", even
 				// when Login set a more specific status.
-				base.strStatus = "Not able to access";
+				strStatus = "Not able to access";
 			}
 			if (result)
 			{
@@ -118,9 +117,9 @@ namespace InstrumentLib
 					this.m_MonitorThread.Join();
 				}
 				this.rwLock.AcquireReaderLock(-1);
-				base.bConnected = false;
-				base.bAvailable = true;
-				base.strStatus = "Disconnected";
+				bConnected = false;
+				bAvailable = true;
+				strStatus = "Disconnected";
 				string closeCommand = "ZCLS\r\n";
 				this.m_telnet.SendMessage(closeCommand);
 				string reply = "";

@@ -112,7 +112,7 @@ namespace InstrumentLib
 				this.KillThreadEvent,
 				this.DataReadyEvent
 			};
-			base.strStatus = "Unknown";
+			strStatus = "Unknown";
 			this.rwLock = new ReaderWriterLock();
 		}
 
@@ -177,15 +177,15 @@ namespace InstrumentLib
 		{
 			// Serial connect needs an instrument already assigned; it is not built here as in the
 			// dummy link.
-			if (base.instrument == null)
+			if (instrument == null)
 			{
-				base.strStatus = "Disconnected";
-				base.bConnected = false;
+				strStatus = "Disconnected";
+				bConnected = false;
 				return false;
 			}
 			bool result;
 			// A second call while connected neither reopens the port nor adds the handlers again.
-			if (base.bConnected)
+			if (bConnected)
 			{
 				result = true;
 			}
@@ -197,18 +197,18 @@ namespace InstrumentLib
 					this.m_port.DataReceived += new SerialDataReceivedEventHandler(this.m_port_DataReceived);
 					this.m_port.PinChanged += new SerialPinChangedEventHandler(this.m_port_PinChanged);
 					this.bReaderRunning = true;
-					base.bConnected = true;
-					base.strStatus = "Connected";
-					base.instrument.InitConnection();
+					bConnected = true;
+					strStatus = "Connected";
+					instrument.InitConnection();
 				}
 				catch (Exception)
 				{
 					// A port opened before the failure is closed again and its handlers removed.
 					this.Disconnect();
-					base.bConnected = false;
-					base.strStatus = "Disconnected";
+					bConnected = false;
+					strStatus = "Disconnected";
 				}
-				result = base.bConnected;
+				result = bConnected;
 			}
 			return result;
 		}
@@ -227,7 +227,6 @@ namespace InstrumentLib
 			{
 			}
 			this.UnlockBuffer();
-			bool result;
 			try
 			{
 				if (this.m_port.IsOpen)
@@ -237,25 +236,23 @@ namespace InstrumentLib
 				this.LockBuffer();
 				this.m_buf.Clear();
 				this.UnlockBuffer();
-				base.bConnected = false;
-				base.bAvailable = true;
-				base.strStatus = "Disconnected";
+				bConnected = false;
+				bAvailable = true;
+				strStatus = "Disconnected";
 				// Wakes any reader still blocked on the wait handles.
 				this.KillThreadEvent.Set();
 				this.bReaderRunning = false;
 			}
 			catch (Exception)
 			{
-				base.bConnected = false;
-				base.bAvailable = false;
-				base.strStatus = "Not known";
+				bConnected = false;
+				bAvailable = false;
+				strStatus = "Not known";
 				this.KillThreadEvent.Set();
 				this.bReaderRunning = false;
-				result = false;
-				return result;
+				return false;
 			}
-			result = true;
-			return result;
+			return true;
 		}
 
 		private static void ReadingFunc(object data)
@@ -280,7 +277,7 @@ namespace InstrumentLib
 		{
 			// Data that arrives before the connector is marked connected stays in the port and is
 			// not copied into m_buf.
-			if (!base.bConnected)
+			if (!bConnected)
 			{
 				return;
 			}
@@ -307,7 +304,7 @@ namespace InstrumentLib
 		public void m_port_PinChanged(object sender, SerialPinChangedEventArgs e)
 		{
 			bool lineLost = false;
-			if (!base.bConnected)
+			if (!bConnected)
 			{
 				return;
 			}
@@ -448,7 +445,6 @@ namespace InstrumentLib
 			}
 			this.UnlockBuffer();
 			bool result = true;
-			int loops = 0;
 			DateTime start = DateTime.Now;
 			// Polls the buffer every millisecond until it holds at least needed bytes or
 			// dwMaxWaitTime milliseconds pass; nc holds the last count seen either way.
@@ -462,7 +458,6 @@ namespace InstrumentLib
 					this._strErrorMessage = "Time out: bytes needed=" + needed.ToString() + " nCount=" + nc.ToString();
 					break;
 				}
-				loops++;
 				this.LockBuffer();
 				nc = this.m_buf.GetSize();
 				this.UnlockBuffer();
@@ -553,10 +548,9 @@ namespace InstrumentLib
 				this.UnlockBuffer();
 				if (mustWait)
 				{
-					// 258 is WaitHandle.WaitTimeout: no data for nTimeOut milliseconds ends the
-					// read with failure.
+					// No data for nTimeOut milliseconds ends the read with failure.
 					int signaled = WaitHandle.WaitAny(this.waitOtherHandles, nTimeOut, false);
-					if (258 == signaled)
+					if (WaitHandle.WaitTimeout == signaled)
 					{
 						return false;
 					}
@@ -655,23 +649,19 @@ namespace InstrumentLib
 			{
 				WaitHandle.WaitAny(this.waitOtherHandles, nTimeOut, false);
 			}
-			bool result;
 			if (this.m_bKill)
 			{
 				this.m_bKill = false;
-				result = false;
-				return result;
+				return false;
 			}
 			this.LockBuffer();
 			count = this.m_buf.ReadAvailable(ref str);
 			this.UnlockBuffer();
 			if (count > 0)
 			{
-				result = true;
-				return result;
+				return true;
 			}
-			result = false;
-			return result;
+			return false;
 		}
 
 		public override int FlushInBuffer()

@@ -83,7 +83,7 @@ namespace InstrumentLib
 			this.rwLock = new ReaderWriterLock();
 			// Four bytes, the size of one data point read by GetSinglePoint.
 			this.m_bufBytes = new byte[4];
-			base.strStatus = "Unknown";
+			strStatus = "Unknown";
 		}
 
 		public override bool Query(string command, out string response)
@@ -100,17 +100,17 @@ namespace InstrumentLib
 				// Clears pending input first so that the reply read belongs to this command.
 				this.m_telnet.Clear();
 				this.m_telnet.SendAndWait(command, "\n", ref response);
-				if (base.errorLogger != null && base.errorLogger.bLogging)
+				if (errorLogger != null && errorLogger.bLogging)
 				{
-					base.errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command + "  resp:" + response + "\r\n");
+					errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command + "  resp:" + response + "\r\n");
 				}
 			}
 			catch (Exception ex)
 			{
 				response = "";
-				if (base.errorLogger != null && base.errorLogger.bLogging)
+				if (errorLogger != null && errorLogger.bLogging)
 				{
-					base.errorLogger.WriteAndFlush(ex.Message + "\r\n");
+					errorLogger.WriteAndFlush(ex.Message + "\r\n");
 				}
 				return false;
 			}
@@ -150,23 +150,22 @@ namespace InstrumentLib
 				if (result && this.m_telnet.bFirstTime)
 				{
 					result = this.Login();
-					this.m_telnet.errorLogger = base.errorLogger;
+					this.m_telnet.errorLogger = errorLogger;
 				}
 			}
 			catch (Exception ex)
 			{
-				base.strStatus = ex.Message;
-				result = false;
-				return result;
+				strStatus = ex.Message;
+				return false;
 			}
 			if (!result)
 			{
 				// Any failed connect marks the connector occupied; an access-denied status set by
 				// Login is kept rather than overwritten by the telnet status.
-				base.bOccupied = true;
-				if (!base.bAccessDenied)
+				bOccupied = true;
+				if (!bAccessDenied)
 				{
-					base.strStatus = this.m_telnet.StrStatus;
+					strStatus = this.m_telnet.StrStatus;
 				}
 			}
 			return result;
@@ -179,21 +178,21 @@ namespace InstrumentLib
 		{
 			this.m_telnet.PortNumber = this.PortNumber;
 			bool result = this.m_telnet.Connect();
-			base.bConnected = result;
-			base.strStatus = result ? "Connected" : this.m_telnet.StrStatus;
+			bConnected = result;
+			strStatus = result ? "Connected" : this.m_telnet.StrStatus;
 			return result;
 		}
 
 		public override bool Disconnect()
 		{
-			if (base.bConnected)
+			if (bConnected)
 			{
 				this.rwLock.AcquireReaderLock(-1);
 				try
 				{
-					base.bConnected = false;
-					base.bAvailable = true;
-					base.strStatus = "Disconnected";
+					bConnected = false;
+					bAvailable = true;
+					strStatus = "Disconnected";
 					// Asks the instrument to close the session and waits for its "bye" before
 					// dropping the socket.
 					string closeCommand = "ZCLS\r\n";
@@ -217,9 +216,9 @@ namespace InstrumentLib
 			try
 			{
 				result = this.m_telnet.SendMessage(command);
-				if (base.errorLogger != null && base.errorLogger.bLogging)
+				if (errorLogger != null && errorLogger.bLogging)
 				{
-					base.errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command + "\r\n");
+					errorLogger.WriteToBuffer(DateTime.Now.ToString() + ":  " + command + "\r\n");
 				}
 			}
 			finally
@@ -228,9 +227,9 @@ namespace InstrumentLib
 			}
 			if (!result)
 			{
-				if (base.errorLogger != null && base.errorLogger.bLogging)
+				if (errorLogger != null && errorLogger.bLogging)
 				{
-					base.errorLogger.FlushBuffer();
+					errorLogger.FlushBuffer();
 				}
 			}
 			return result;
@@ -324,10 +323,8 @@ namespace InstrumentLib
 			// Login sequence: wait for the login prompt, send the user name, then the password
 			// ending at the line break.
 			this.m_telnet.WaitFor(":", ref reply, "login");
-			string user = this._username;
-			this.m_telnet.SendAndWait(user, ":", ref reply);
-			string password = this._passwd;
-			this.m_telnet.SendAndWait(password, "\r\n", ref reply);
+			this.m_telnet.SendAndWait(this._username, ":", ref reply);
+			this.m_telnet.SendAndWait(this._passwd, "\r\n", ref reply);
 			int savedTimeout = this.m_telnet.timeout;
 			string separator = "@";
 			string expected = "SRS@NAME:@Bye";
@@ -336,10 +333,10 @@ namespace InstrumentLib
 			int match = this.m_telnet.WaitFor(expected, separator, ref reply);
 			if (match == 1 || match == 2)
 			{
-				base.bConnected = false;
+				bConnected = false;
 				this._strErrorMessage = "access denied (username, password required)";
-				base.strStatus = "Not able to access";
-				base.bAccessDenied = true;
+				strStatus = "Not able to access";
+				bAccessDenied = true;
 				if (match == 2)
 				{
 					return false;
@@ -355,7 +352,7 @@ namespace InstrumentLib
 				match = this.m_telnet.WaitFor(expected, separator, ref reply);
 				Thread.Sleep(10);
 				this.m_telnet.Clear();
-				base.bConnected = false;
+				bConnected = false;
 				return false;
 			}
 			else
@@ -365,12 +362,12 @@ namespace InstrumentLib
 				{
 					this._strErrorMessage = "failed to connect";
 					this.m_telnet.Clear();
-					base.bConnected = false;
+					bConnected = false;
 					return false;
 				}
-				base.bConnected = true;
-				base.bAccessDenied = false;
-				base.strStatus = "Connected";
+				bConnected = true;
+				bAccessDenied = false;
+				strStatus = "Connected";
 				this.m_telnet.timeout = savedTimeout;
 				return true;
 			}

@@ -245,7 +245,7 @@ namespace InstrumentLib
 
 		public override bool Receive(ref String rcv, int timeout)
 		{
-			int tm=m_telnet.timeout;
+			int savedTimeout=m_telnet.timeout;
 			// Timeouts above 1000 are treated as milliseconds and turned into whole units rounded
 			// up, e.g. 2500 becomes 3; smaller values are passed unchanged. The previous terminal
 			// timeout is restored afterwards.
@@ -259,7 +259,7 @@ namespace InstrumentLib
 			bool bResult;
 			if(m_telnet.WaitFor("\n\r", ref rcv, "unknown") == 0) 	bResult=false; 
 			else bResult = true;				
-			m_telnet.timeout= tm;
+			m_telnet.timeout= savedTimeout;
 			return bResult;
 		}
 
@@ -320,13 +320,11 @@ namespace InstrumentLib
 			string strRes = "";
 			// request username.
 			m_telnet.WaitFor(":", ref strRes, "login");
-			string uname = Username;
-			m_telnet.SendAndWait(uname, ":", ref strRes);
+			m_telnet.SendAndWait(Username, ":", ref strRes);
 			// request password
-			string passwd = Passwd;
-			m_telnet.SendAndWait(passwd, "\r\n", ref strRes);
+			m_telnet.SendAndWait(Passwd, "\r\n", ref strRes);
 			// monitor response
-			int oldtmt = m_telnet.timeout;
+			int savedTimeout = m_telnet.timeout;
 			string prompt = "@";
 			// The pattern lists alternatives separated by "@"; WaitFor's return value selects
 			// which matched, with 0 taken as a successful login here.
@@ -378,7 +376,7 @@ namespace InstrumentLib
 			bConnected = true;
 			strStatus = "Connected";
 			// reset time out value
-			m_telnet.timeout = oldtmt;
+			m_telnet.timeout = savedTimeout;
 			return true;
 		}
 
@@ -388,18 +386,18 @@ namespace InstrumentLib
 
 		public override bool RequestInfo(ref string strInfo, int nTimeOut)
 		{
-			CUGAPing respObj = new CUGAPing();
+			CUGAPing ping = new CUGAPing();
 			bool ret = false;
 			try
 			{
-				bool sStatus = respObj.InitSocketLib();
-				if (sStatus)
+				bool bInit = ping.InitSocketLib();
+				if (bInit)
 				{
-					ret = respObj.SendRequest(deviceName, "123456789_123456789_1234567");
+					ret = ping.SendRequest(deviceName, "123456789_123456789_1234567");
 				}
 
 				if (ret)
-					strInfo = respObj.GetAnswer();
+					strInfo = ping.GetAnswer();
 				else
 					strInfo = "";
 			}
@@ -410,7 +408,7 @@ namespace InstrumentLib
 			}
 			finally
 			{
-				respObj.ReleaseSocketLib();
+				ping.ReleaseSocketLib();
 			}
 			return ret;
 		}

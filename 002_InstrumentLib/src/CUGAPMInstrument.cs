@@ -82,7 +82,7 @@ namespace InstrumentLib
         public override bool QueryInstrumentInfo(out string strInfo)
         {
             strInfo = "InstrumentID:" + _id + "\r\n";
-            strInfo = strInfo + "Connected at:" + base.ConnectionTime;
+            strInfo = strInfo + "Connected at:" + ConnectionTime;
             strInfo += "\r\n";
 
             return true;
