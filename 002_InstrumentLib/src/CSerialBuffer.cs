@@ -58,10 +58,7 @@ namespace InstrumentLib
 
         public bool IsEmpty()
         {
-            bool b;
-
-            b = (data.Count == 0) ? true : false;
-            return b;
+            return data.Count == 0;
         }
 
         public bool ReadByte(ref byte bt)

@@ -115,15 +115,11 @@ namespace InstrumentLib
         /// </summary>
         public override bool Disconnect()
         {
-            bool bResult;
-
             lock (myLock)
             {
                 status = "Disconnected";
             }
-            bResult = m_connector.Disconnect();
-
-            return bResult;
+            return m_connector.Disconnect();
         }
 
         /// <summary>

@@ -72,10 +72,10 @@ namespace InstrumentLib
 		private double TurboPressureSecondDownCoef;
 		private double TurboPressureSecondUpCoef;
 
-		private double MinBypassLinePressure = 9.999999747378752e-005;
-		private double MinBackingLinePressure = 0.10000000149011612;
-		private double MedChamberPressure = 9.999999974752427e-007;
-		private double MinChamberPressure = 9.999999717180685e-010;
+		private double MinBypassLinePressure = 1e-4f;
+		private double MinBackingLinePressure = 0.1f;
+		private double MedChamberPressure = 1e-6f;
+		private double MinChamberPressure = 1e-9f;
 
 		private double DT_CapillaryHeatingTime;
 		private double DT_CapillaryCoolingTime;
@@ -294,10 +294,6 @@ namespace InstrumentLib
 				}
 			}
 			Instrument.BackingLinePressure = _BackingLinePressure;
-
-			//logger
-			string str = "nSec=" + nSec + "   RoughingLinePressure=" + _BackingLinePressure;
-
 		}
 
 		#endregion

@@ -27,14 +27,13 @@ namespace InstrumentLib
         INIT = 14,
         UNDEFINED = 15,
         /// <summary>
-        /// Hex and decimal literals are mixed here, but the values still run without gaps from 0 to
-        /// 0x23.
+        /// The values run without gaps from 0 to 0x23.
         /// </summary>
         TRANSITION = 0x10,
         MULTIPLE_INLET1 = 0x11,
         MULTIPLE_INLET2 = 0x12,
         MULTIPLE_INLET3 = 0x13,
-        MULTIPLE_INLET4 = 20,
+        MULTIPLE_INLET4 = 0x14,
         MULTIPLE_INLET5 = 0x15,
         MULTIPLE_INLET6 = 0x16,
         MULTIPLE_INLET7 = 0x17,
@@ -44,7 +43,7 @@ namespace InstrumentLib
         MULTIPLE_INLET11 = 0x1b,
         MULTIPLE_INLET12 = 0x1c,
         MULTIPLE_INLET13 = 0x1d,
-        MULTIPLE_INLET14 = 30,
+        MULTIPLE_INLET14 = 0x1e,
         MULTIPLE_INLET15 = 0x1f,
         MULTIPLE_INLET16 = 0x20,
         FILAMENT1 = 0x21,
