@@ -94,11 +94,11 @@ namespace InstrumentLib
                 string strInfo = "";
                 int nTimeout = 500;
                 bool bReadSocketRes = m_connector.RequestInfo(ref strInfo, nTimeout);
-                bool ReadSocket = false;
+                bool bInfoGood = false;
                 reading = 0;
                 // Runs at most twice. The info block is read once before the loop, so the loop
                 // only decides between the same two outcomes.
-                while ((!ReadSocket) && reading < 2)
+                while ((!bInfoGood) && reading < 2)
                 {
                     reading += 1;
                     if (bReadSocketRes)
@@ -124,7 +124,7 @@ namespace InstrumentLib
                                     id += sInstName[i];
                                 }
                             }
-                            ReadSocket = true;
+                            bInfoGood = true;
                             char[] ModelSn = strInfo.ToCharArray();
                             byte[] ModelBuf = new byte[4];
                             // Characters 6 to 9 each carry one byte of a 32-bit serial number.
@@ -467,19 +467,19 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 // With checksums on, the value is taken from inside the framed reply. Otherwise
                 // the whole reply must parse as a number.
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQAD", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQAD", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
                 fValue *= 1.0e-6;
@@ -487,11 +487,11 @@ namespace InstrumentLib
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
 
             BypassLinePressure = fValue;
-            return vb;
+            return bParsed;
         }
 
         /// <summary>
@@ -514,28 +514,28 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQAD", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQAD", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
                 fValue *= 1.0e-6;
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
 
             BackingLinePressure = fValue;
-            return vb;
+            return bParsed;
         }
 
         /// <summary>
@@ -557,17 +557,17 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQAD", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQAD", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
                 fValue *= 1.0e-6;
@@ -575,10 +575,10 @@ namespace InstrumentLib
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
             ChamberPressure = fValue;
-            return vb;
+            return bParsed;
         }
 
         /// <summary>
@@ -601,29 +601,29 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQHZ", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQHZ", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
 
             // The scaling is applied even after a parse failure, so it then yields 0.
             TPRPM = fValue * 3.0 / 50.0;
-            return vb;
+            return bParsed;
         }
 
         /// <summary>
@@ -645,27 +645,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQCU", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQCU", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
             TPCurrent = fValue;
-            return vb;
+            return bParsed;
         }
 
         /// <summary>
@@ -688,28 +688,28 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQTT", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQTT", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
 
             TPTemperature = fValue;
-            return vb;
+            return bParsed;
         }
 
         public override bool QueryCapillaryTemperature(out double fValue)
@@ -728,27 +728,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQTD", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQTD", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
             CapillaryTemperature = fValue;
-            return vb;
+            return bParsed;
         }
 
         public override bool QueryChamberTemperature(out double fValue)
@@ -767,27 +767,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQTB", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQTB", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
             ChamberTemperature = fValue;
-            return vb;
+            return bParsed;
         }
 
         public override bool QuerySampleLineTemperature(out double fValue)
@@ -806,26 +806,26 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQTC", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQTC", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
             SampleLineTemperature = fValue;
-            return vb;
+            return bParsed;
         }
 
         public override bool QueryElbowTemperature(out double fValue)
@@ -844,27 +844,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQTA", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQTA", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
             }
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
             ElbowTemperature = fValue;
-            return vb;
+            return bParsed;
         }
 
         public override bool QueryDP1SetVoltage(out double fValue)
@@ -1033,7 +1033,7 @@ namespace InstrumentLib
         public override bool QueryMultipleInlet(out int inlet)
         {
             string v;
-            bool vb = false;
+            bool bParsed = false;
             int value = 0;
             try
             {
@@ -1046,14 +1046,14 @@ namespace InstrumentLib
                 }
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumInteger("ZCMI", v, out value);
+                    bParsed = ValidateCheckSumInteger("ZCMI", v, out value);
                 }
                 else
                 {
                     // Without checksums, the reply must be a plain integer. Int32.Parse throws
                     // otherwise, which is caught below.
                     value = Int32.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
                 inlet = value;
                 nInlet = value;
@@ -1075,10 +1075,10 @@ namespace InstrumentLib
             {
                 inlet = 0;
                 nInlet = 0;
-                vb = false;
+                bParsed = false;
             }
 
-            return vb;
+            return bParsed;
         }
 
         /// <summary>
@@ -2412,17 +2412,17 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool vb;
+            bool bParsed;
             try
             {
                 if (bCheckSum)
                 {
-                    vb = ValidateCheckSumDouble("ZQAD", v, out fValue);
+                    bParsed = ValidateCheckSumDouble("ZQAD", v, out fValue);
                 }
                 else
                 {
                     fValue = double.Parse(v);
-                    vb = true;
+                    bParsed = true;
                 }
 
                 fValue *= 1.0e-6;
@@ -2430,11 +2430,11 @@ namespace InstrumentLib
             catch (Exception ex)
             {
                 fValue = 0.0;
-                vb = false;
+                bParsed = false;
             }
 
             ExtCMPressure = fValue;
-            return vb;
+            return bParsed;
         }
         
 

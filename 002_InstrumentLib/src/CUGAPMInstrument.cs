@@ -229,7 +229,7 @@ namespace InstrumentLib
 
 
             bSuccess = false;
-            bool bDone1 = false;
+            bool bErrStr = false;
             string sID;
             tried = 0;
             // Up to two ID queries are made. An empty reply stops retrying at once, and a reply
@@ -240,7 +240,7 @@ namespace InstrumentLib
 
                 if (sID.Length == 0)
                 {
-                    bDone1 = true;
+                    bErrStr = true;
                 }
 
                 if (sID.Contains("UGA") == false)
@@ -248,7 +248,7 @@ namespace InstrumentLib
                     bSuccess = false;
                 }
                 ++tried;
-            } while ((tried < 2) && (bDone1 == false) && (bSuccess == false));
+            } while ((tried < 2) && (bErrStr == false) && (bSuccess == false));
 
             if (bSuccess == false)
             {
@@ -651,19 +651,19 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 // With checksums enabled, the reply carries the command echo and a checksum.
                 // Without them, it is a bare number.
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQAD", strValue, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQAD", strValue, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(strValue);
-                    b = true;
+                    bParsed = true;
                 }
                 // The raw reading is in millionths. For example, 750000 becomes 0.75.
                 fValue = fValue * 1e-6;
@@ -672,12 +672,12 @@ namespace InstrumentLib
             catch (System.Exception)
             {
                 fValue = 0.0;
-                b = false;
+                bParsed = false;
             }
 
             BypassLinePressure = fValue;
 
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -701,17 +701,17 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQAD", strValue, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQAD", strValue, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(strValue);
-                    b = true;
+                    bParsed = true;
                 }
                 // Uses the same 1e-6 scaling as the bypass line reading.
                 fValue = fValue * 1e-6;
@@ -719,12 +719,12 @@ namespace InstrumentLib
             catch (System.Exception)
             {
                 fValue = 0.0;
-                b = false;
+                bParsed = false;
             }
 
             BackingLinePressure = fValue;
 
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -749,17 +749,17 @@ namespace InstrumentLib
             }
 
             
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQAD", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQAD", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
                 // Same 1e-6 scaling as the other pressures.
                 fValue = fValue * 1e-6;
@@ -768,11 +768,11 @@ namespace InstrumentLib
             catch (System.Exception)
             {
                 fValue = 0.0;
-                b = false;
+                bParsed = false;
             }
             ChamberPressure = fValue;
             
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -796,29 +796,29 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQHZ", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQHZ", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue =0;
-                b = false;
+                bParsed = false;
             }
 
             // The stored value is the reading times 3/50. For example, 1000 becomes 60. The out
             // value keeps the raw reading.
             TPRPM = fValue * 3 / 50;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -842,27 +842,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQCU", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQCU", str, out fValue);
                 }
                 else
                 {
                     fValue =Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue = 0;
-                b = false;
+                bParsed = false;
             }
 
             TPCurrent = fValue;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -886,27 +886,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQTT", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQTT", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue = 0;
-                b = false;
+                bParsed = false;
             }
 
             TPTemperature = fValue;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -930,27 +930,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQTD", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQTD", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue = 0;
-                b = false;
+                bParsed = false;
             }
 
             CapillaryTemperature = fValue;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -974,27 +974,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQTB", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQTB", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue = 0;
-                b = false;
+                bParsed = false;
             }
 
             ChamberTemperature = fValue;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -1018,27 +1018,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQTC", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQTC", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue = 0;
-                b = false;
+                bParsed = false;
             }
 
             SampleLineTemperature = fValue;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -1062,27 +1062,27 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQTA", str, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQTA", str, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(str);
-                    b = true;
+                    bParsed = true;
                 }
             }
             catch (System.Exception)
             {
                 fValue = 0;
-                b = false;
+                bParsed = false;
             }
 
             ElbowTemperature = fValue;
-            return b;
+            return bParsed;
         }
 
         /// <summary>
@@ -3045,17 +3045,17 @@ namespace InstrumentLib
                 return false;
             }
 
-            bool b;
+            bool bParsed;
             try
             {
                 if (bCheckSum == true)
                 {
-                    b = this.ValidateCheckSumDouble("ZQAD", strValue, out fValue);
+                    bParsed = this.ValidateCheckSumDouble("ZQAD", strValue, out fValue);
                 }
                 else
                 {
                     fValue = Double.Parse(strValue);
-                    b = true;
+                    bParsed = true;
                 }
                 fValue = fValue * 1e-6;
 
@@ -3063,12 +3063,12 @@ namespace InstrumentLib
             catch (System.Exception)
             {
                 fValue = 0.0;
-                b = false;
+                bParsed = false;
             }
 
             ExtCMPressure = fValue;
 
-            return b;
+            return bParsed;
         }
 
         #endregion
